@@ -1,0 +1,12 @@
+using ZenreVik.Properties;
+using System.Windows;
+
+namespace ZenreVik
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Media.Imaging;
+
+namespace ZenreVik
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        string path = Environment.CurrentDirectory;
+        public MainWindow(string[] args)
+        {
+            InitializeComponent();
+            InitForClient(args);
+        }
+        private void InitCommon()
+        {
+        }
+        private void InitForClient(string[] args)
+        {
+            this.Title = "客户无忧";
+            this.Icon = BitmapFrame.Create(new Uri("pack://application:,,,/images/bitbug_favicon2.ico", UriKind.RelativeOrAbsolute));
+
+            if (args.Length != 0)
+            {
+                string version = args[0];
+                Init(version);
+            }
+            var t = new Thread(() =>
+            {
+                for (int i = 0; i <= 100; i++)
+                {
+                    // The actual update of the UI element must be run on it's owning
+                    // dispatcher through an delegate.
+                    this.progress.Dispatcher.BeginInvoke(new ThreadStart(() =>
+                    {
+                        this.progress.Value = i;
+                    }));
+
+                    // Sleep to allow UI to update and to show updating in a more
+                    // dramatic way!
+                    Thread.Sleep(5);
+                }
+                Process.Start(path + "\\" + ConfigurationManager.AppSettings["OldExe"] + ".exe");
+                //关闭自己
+                Environment.Exit(0);
+            }
+            );
+
+            t.Start();
+        }
+
+        private void Init(string version)
+        {
+            try
+            {
+                var exp = path + "\\UpdateTemp\\" + version + "\\ex";
+                if (Directory.Exists(exp))
+                {
+                    int count = 0;
+                    CopyDirectory(exp, path, ref count);
+                }
+            }
+            catch
+            {
+            }
+            DeleteFolder(path + "\\UpdateTemp\\" + version + "\\");
+        }
+
+        public void CopyDirectory(string sourceDirPath, string saveDirPath, ref int count)
+        {
+            if (count > 500)
+                return;
+            count = count + 1;
+            if (!Directory.Exists(saveDirPath))
+            {
+                Directory.CreateDirectory(saveDirPath);
+            }
+            string[] files = Directory.GetFiles(sourceDirPath);
+            foreach (string file in files)
+            {
+                string pFilePath = saveDirPath + "\\" + Path.GetFileName(file);
+                System.IO.File.Copy(file, pFilePath, true);
+            }
+            string[] dirs = Directory.GetDirectories(sourceDirPath);
+            foreach (string dir in dirs)
+            {
+                CopyDirectory(dir, saveDirPath + "\\" + Path.GetFileName(dir), ref count);
+            }
+        }
+        public void DeleteFolder(string path)
+        {
+            if (Directory.Exists(path))
+            {
+                foreach (string d in Directory.GetFiles(path))
+                {
+                    System.IO.File.Delete(d);
+                }
+                foreach (string d in Directory.GetDirectories(path))
+                {
+                    DeleteFolder(d);
+                }
+                Directory.Delete(path);
+            }
+        }
+    }
+}
