@@ -14,13 +14,26 @@ namespace ZenreVik
     public partial class MainWindow : Window
     {
         string path = Environment.CurrentDirectory;
+        Manage manage = null;
         public MainWindow(string[] args)
         {
             InitializeComponent();
-            InitForClient(args);
+            if (args.Length == 0)
+                InitCommon();
+            else
+                InitForClient(args);
         }
+        /// <summary>
+        /// 无参数启动：更新服务（socket），窗口不显示；Manage 的连接会一直等到网关应答，不占用窗口线程
+        /// </summary>
         private void InitCommon()
         {
+            this.ShowInTaskbar = false;
+            this.WindowState = WindowState.Minimized;
+            this.Loaded += (s, e) => this.Hide();
+            var t = new Thread(() => { manage = new Manage(this); });
+            t.IsBackground = true;
+            t.Start();
         }
         private void InitForClient(string[] args)
         {

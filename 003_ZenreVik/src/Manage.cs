@@ -81,11 +81,16 @@ namespace ZenreVik
                         await web.DownloadFileTaskAsync(resp.Url, file);
                         var md5 = Utils.GetMD5(file);
                         if (md5 != resp.MD5 && info.IsLocal==0)
+                        {
                             Utils.DeleteFolder(path);
+                            kehu51Socket.SendMsg(((int)Enum.UpdateMessageType.Notice_DownloadError).ToString(), JsonConvert.SerializeObject(message), Kehu51SocketDevice.PcClient, 0);
+                        }
                         else
+                        {
                             ZipFile.ExtractToDirectory(file, Path.Combine(path, "ex"));
-                        Update(resp, info);
-                        kehu51Socket.SendMsg(((int)Enum.UpdateMessageType.Notice_DownloadSucess).ToString(), JsonConvert.SerializeObject(message), Kehu51SocketDevice.PcClient, 0);
+                            Update(resp, info);
+                            kehu51Socket.SendMsg(((int)Enum.UpdateMessageType.Notice_DownloadSucess).ToString(), JsonConvert.SerializeObject(message), Kehu51SocketDevice.PcClient, 0);
+                        }
                     }
                 }
                 catch (Exception)
