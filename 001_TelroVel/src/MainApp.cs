@@ -23,6 +23,8 @@ namespace TelroVel
         [STAThread]
         public static void Main(string[] args)
         {
+            // GB2312 (Utils.GetOperatingSystem) needs the code-page encodings on .NET
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             try
             {
                 #region 外部调用的参数分析
