@@ -378,7 +378,9 @@ namespace BrariTia
         {
             InitializeComponent();
             this.openParam = openParam;
-            callbackManager = new ScriptCallbackManager(nameof(AfterServicePaperTemplateEditWindow), "");
+            // 选择范围的结果按此名称返回本窗口
+            this.Name = nameof(AfterServicePaperTemplateEditWindow) + "_" + Guid.NewGuid().ToString("N");
+            callbackManager = new ScriptCallbackManager(this.Name, "");
             this.mainWindow = Base.ShowWindow.MainWindow!;
             fileUpDownHelper = FileUpDownHelper.getInstance(this.mainWindow);
         }

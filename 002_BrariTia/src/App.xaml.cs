@@ -16,6 +16,8 @@ namespace BrariTia
     {
         public App()
         {
+            // gb2312（导入日志、模板编辑）需要代码页编码
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Startup += App_Startup;
             DispatcherUnhandledException += App_DispatcherUnhandledException;
             System.Threading.Tasks.TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;

@@ -63,7 +63,7 @@ namespace BrariTia
         private void StackPanel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             //跳转至官网
-            Process.Start("https://www.crm-vendor.example/");
+            PubManage.OpenInBrowers("https://www.crm-vendor.example/");
         }
         private void SetMainWindowTop()
         {

@@ -1,6 +1,5 @@
 using HandyControl.Data;
 using BrariTia.Base;
-using BrariTia.Controler;
 using BrariTia.Entity;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;

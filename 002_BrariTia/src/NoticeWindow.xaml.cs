@@ -42,6 +42,7 @@ namespace BrariTia {
 
         void LoadPage() {
             string url =Constant.WebUrl + "/App/PCClientNoticeWindow.aspx";
+            NoticeWebVew2.Source = new Uri(url);
         }
 
         public async void execJs(string jsFun) {

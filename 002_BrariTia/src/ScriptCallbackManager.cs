@@ -451,7 +451,7 @@ namespace BrariTia
                     {
                         string newFile = System.IO.Path.Combine(dir, curPubWindow.importInfo.ImportLogFileName);
                         newFile = Utils.CopyFile(curFileName, newFile, false);
-                        System.Diagnostics.Process.Start(newFile);
+                        PubManage.OpenInBrowers(newFile);
                     }
                     else
                     {

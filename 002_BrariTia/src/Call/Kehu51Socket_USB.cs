@@ -62,7 +62,7 @@ namespace BrariTia.Call
             if (heartbeatTimer == null)
             {
                 // Created only once across all instances because the field is static. DisConn
-                // disposes it and it is not recreated here.
+                // disposes it and Conn makes it again.
                 heartbeatTimer = new Timer(Heartbeat, null, 2000, heartbeatInterval * 1000);
             }
         }
@@ -75,6 +75,10 @@ namespace BrariTia.Call
             {
                 // Retries the connection every second until DisConn disposes the timer.
                 connTimer = new Timer(SocketConn, null, 0, 1000);
+            }
+            if (heartbeatTimer == null)
+            {
+                heartbeatTimer = new Timer(Heartbeat, null, 2000, heartbeatInterval * 1000);
             }
         }
 

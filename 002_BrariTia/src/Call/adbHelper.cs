@@ -129,7 +129,7 @@ namespace BrariTia.Call
             // The states checked are 1 (ringing), 2 (connected) and 3. Anything else, including
             // empty output when no phone answers, counts as not calling.
             bool isCalling = false;
-            string callInfo = RunAdbCommand("dumpsys telephony.registry | grep mCallState", true);
+            string callInfo = RunAdbCommand("\"dumpsys telephony.registry | grep mCallState\"", true);
             if (callInfo.Contains("mCallState=3"))
             {
                 isCalling = true;

@@ -10,6 +10,10 @@ namespace BrariTia.ClientEnum
         /// </summary>
         None = 0,
         /// <summary>
+        /// 等待接通：新的通话记录即此状态
+        /// </summary>
+        Waiting = None,
+        /// <summary>
         /// 通话接通
         /// </summary>
         CallConn = 1,

@@ -37,6 +37,7 @@ namespace BrariTia.Dialog
             // StreamWriter buffers its output, so without Flush the stream would still be empty
             // when passed to the request.
             writer.Flush();
+            Postdata.Position = 0;
             // CoreWebView2 exists only after InitWebView has completed, so this request must be
             // built after that await.
             CoreWebView2WebResourceRequest request = SaleNoticeWebView.CoreWebView2.Environment.CreateWebResourceRequest(

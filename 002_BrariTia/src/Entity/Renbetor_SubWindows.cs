@@ -1,5 +1,5 @@
 using System;
-using static BrariTia.ClientEnum;
+using BrariTia.ClientEnum;
 
 namespace BrariTia.Entity
 {

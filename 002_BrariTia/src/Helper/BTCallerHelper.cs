@@ -498,7 +498,7 @@ namespace BrariTia.Helper
             //切换线路
             else if (wayMsgTypeEnum == GateWayMsgTypeEnum.BTCallSwitchVoiceSource)
             {
-                windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BTCallSwitchVoiceSource).ToString(), msg, Kehu51SocketDevice.Phone, 0);
+                windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BTCallSwitchVoiceSource).ToString(), msg, Kehu51SocketDevice.Bluetooth, 0);
                 int viewIndex = 0;
                 // View 1 is used only for "SwitchToPhone". Any other text selects view 0.
                 if (msg == "SwitchToPhone")
@@ -513,12 +513,12 @@ namespace BrariTia.Helper
             else if (wayMsgTypeEnum == GateWayMsgTypeEnum.TryConnectBT)
             {
                 // Connect requests go to the helper under the BindBTMsg type, not TryConnectBT.
-                windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BindBTMsg).ToString(), msg, Kehu51SocketDevice.Phone);
+                windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BindBTMsg).ToString(), msg, Kehu51SocketDevice.Bluetooth);
             }
             else if (wayMsgTypeEnum== GateWayMsgTypeEnum.BTDevDisConnect) {
                 if (windowObj.kehu51Socket != null)
                 {
-                    windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BTDevDisConnect).ToString(), msg, Kehu51SocketDevice.Phone);
+                    windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BTDevDisConnect).ToString(), msg, Kehu51SocketDevice.Bluetooth);
                 }
             }
         }
@@ -548,7 +548,7 @@ namespace BrariTia.Helper
             if (windowObj.kehu51Socket!=null)
             {
                 windowObj.kehu51Socket.SendMsg(((int)BTOperateEnum.AskConnectPhone).ToString(),
-                    "askconnectphonenum", Kehu51SocketDevice.Phone, 0);
+                    "askconnectphonenum", Kehu51SocketDevice.Bluetooth, 0);
             }
         }
 
@@ -563,7 +563,7 @@ namespace BrariTia.Helper
         {
             Run();
             windowObj.kehu51Socket.SendMsg(((int)BTOperateEnum.ScanBT).ToString(),
-                        "scanbt", Kehu51SocketDevice.Phone);
+                        "scanbt", Kehu51SocketDevice.Bluetooth);
         }
 
         /// <summary>
@@ -572,7 +572,7 @@ namespace BrariTia.Helper
         public void CallBindBtDev(BTDevInfo macInfo)
         {
             windowObj.kehu51Socket.SendMsg(((int)BTOperateEnum.BindBTDev).ToString(),
-                        JsonConvert.SerializeObject(macInfo), Kehu51SocketDevice.Phone);
+                        JsonConvert.SerializeObject(macInfo), Kehu51SocketDevice.Bluetooth);
         }
 
         /// <summary>
@@ -581,7 +581,7 @@ namespace BrariTia.Helper
         public void CallDisBindBtDev()
         {
             windowObj.kehu51Socket.SendMsg(((int)BTOperateEnum.DisBindBTDev).ToString(),
-                        "disbindbt", Kehu51SocketDevice.Phone);
+                        "disbindbt", Kehu51SocketDevice.Bluetooth);
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace BrariTia.Helper
             noticeDTO.title = obj.linkmanname + "[" + obj.cusname + "]";
             noticeDTO.subtitle = obj.telshow;
             NoticeWindowHelper.getInstance(windowObj).ReceiveMsg(GateWayMsgTypeEnum.Notice_CallOut, noticeDTO);
-            windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BTCallAndroidMsg).ToString(), msg, Kehu51SocketDevice.Phone, 0);
+            windowObj.kehu51Socket.SendMsg(((int)GateWayMsgTypeEnum.BTCallAndroidMsg).ToString(), msg, Kehu51SocketDevice.Bluetooth, 0);
         }
 
         /// <summary>
@@ -606,7 +606,7 @@ namespace BrariTia.Helper
         /// </summary>
         public void handleBTDevEndCall()
         {
-            windowObj.kehu51Socket.SendMsg(((int)BTCallMsgEnum.hangup).ToString(), "hangup", Kehu51SocketDevice.Phone, 0);
+            windowObj.kehu51Socket.SendMsg(((int)BTCallMsgEnum.hangup).ToString(), "hangup", Kehu51SocketDevice.Bluetooth, 0);
         }
 
         #endregion

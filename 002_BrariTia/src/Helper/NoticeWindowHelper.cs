@@ -107,7 +107,6 @@ namespace BrariTia.Helper
                 case GateWayMsgTypeEnum.Notice_CallOut:
                     noticeDTO.messageico = 5;
                     noticeDTO.calling = 0;
-                    noticeWindow.execJs("window.windowNoticeComp.SendData('" + JsonConvert.SerializeObject(noticeDTO) + "')");
                     break;
                 case GateWayMsgTypeEnum.Notice_Connect:
                     noticeDTO.messageico = 5;

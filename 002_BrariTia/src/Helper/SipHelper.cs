@@ -188,10 +188,10 @@ namespace BrariTia.Helper
                             tel = msgInfo_2.tel,
                             calloutmsgjson = msg
                         });
-                        _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), _msg, Kehu51SocketDevice.SipDriverClient_SipDriverServer, 0);
+                        _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), _msg, Kehu51SocketDevice.Sip, 0);
                         break;
                     case GateWayMsgTypeEnum.SIP_CallHangup:
-                        _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), msg, Kehu51SocketDevice.SipDriverClient_SipDriverServer, 0);
+                        _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), msg, Kehu51SocketDevice.Sip, 0);
                         break;
                 }
             }

@@ -1,4 +1,4 @@
-using static BrariTia.ClientEnum;
+using BrariTia.ClientEnum;
 using BrariTia.Entity;
 using melmeRex;
 using Microsoft.Win32;
@@ -175,10 +175,10 @@ namespace BrariTia.Helper
                             followid = workPhone_CallOut_Info.followid,
                             tel = workPhone_CallOut_Info.tel,
                             msg = msg
-                        }), Kehu51SocketDevice.Tel, 0);
+                        }), Kehu51SocketDevice.WorkPhone, 0);
                         break;
                     case GateWayMsgTypeEnum.WorkPhone_CallHangup:// --- 挂断通话 --- 通讯信息
-                        _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), msg, Kehu51SocketDevice.Tel, 0);
+                        _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), msg, Kehu51SocketDevice.WorkPhone, 0);
                         break;
                     // Other types are not sent while the gateway is up, although they are queued
                     // while it is starting.

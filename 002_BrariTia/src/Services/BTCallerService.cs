@@ -11,6 +11,40 @@ namespace BrariTia.Services
 {
     public class BTCallerService
     {
+        /// <summary>
+        /// 通话记录与录音文件的表
+        /// </summary>
+        public static void InitTable()
+        {
+            SQLiteHelper.ExecuteNonQuery(@"create table if not exists BlueToothCallRecord (
+                pid int not null primary key,
+                followid int,
+                status int,
+                tel text,
+                recordPath text,
+                callOutMode int,
+                createtime datetime,
+                callInfo text,
+                callTime int,
+                callStartTime datetime,
+                callConnTime datetime,
+                callEndTime datetime,
+                isMobileCall int default 0
+            )");
+            SQLiteHelper.ExecuteNonQuery(@"create table if not exists files (
+                fileid INTEGER not null primary key autoincrement UNIQUE,
+                fileType int,
+                refid int,
+                fileName text,
+                filePath text,
+                createtime datetime,
+                uploadtime datetime,
+                uploadFilePath text,
+                uploadstatus int,
+                uploadmsg text
+            )");
+        }
+
         public static void InsertRecord(BlueToothCallRecord blueToothCallRecord)
         {
             // callTime always starts at 0 and is set only when the call ends. recordPath uses the

@@ -1,4 +1,4 @@
-using BrariTia.Base.Utils;
+using static BrariTia.Base.Utils;
 using System;
 using System.Globalization;
 

@@ -1,6 +1,5 @@
 using HandyControl.Data;
 using BrariTia.Base;
-using BrariTia.Base.ShowWindow;
 using BrariTia.Entity;
 using Newtonsoft.Json;
 using NPOI.Util;

@@ -332,7 +332,7 @@ namespace BrariTia.SubWin.Upload
                                 break;
                             case "打开":
                                 // 启动进程 
-                                System.Diagnostics.Process.Start(ModelTemp.filePath);
+                                PubManage.OpenInBrowers(ModelTemp.filePath);
                                 break;
                             case "另存为":
                                 System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog();

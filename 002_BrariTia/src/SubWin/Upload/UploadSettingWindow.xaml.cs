@@ -1,9 +1,7 @@
 using BrariTia.Base;
-using BrariTia.Base.ShowWindow;
 using BrariTia.Entity;
 using BrariTia.Helper;
 using BrariTia.Model;
-using BrariTia.SubWin.NetDisk;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -52,7 +50,7 @@ namespace BrariTia.SubWin.Upload
                 {
                     
                 };
-                string url = Constant.Web2Url + "/Api/NewClient/NetDisk/Ajax.aspx?uids=" + MainWindow.userIdSec + "&action=GetUploadSetting";
+                string url = Constant.Web2Url + "/Api/NewClient/NetDisk/Ajax.aspx?uids=" + ShowWindow.MainWindow.userIdSec + "&action=GetUploadSetting";
 
                 ResponseUrlInfo info = JsonConvert.DeserializeObject<ResponseUrlInfo>(Utils.Post(url, JsonConvert.SerializeObject(obj), true));
                 if (info.st)
@@ -108,7 +106,7 @@ namespace BrariTia.SubWin.Upload
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {                        
-                        MainWindow.scriptCallbackManager.ShowErrorInfo(info.errormsg, 3000);
+                        ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(info.errormsg, 3000);
                     }));
                 }
             });
@@ -126,7 +124,7 @@ namespace BrariTia.SubWin.Upload
         {
             if (SelectItem == null)
             {
-                MainWindow.scriptCallbackManager.ShowErrorInfo("请选择一个上传目标！", 3000);
+                ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo("请选择一个上传目标！", 3000);
                 return;
             }
             var model = new UpLoadConfigInfo()
@@ -140,18 +138,18 @@ namespace BrariTia.SubWin.Upload
             ConfigHelper.SaveUploadSetting(model);
             // Only administrators store the choice on the server; other users keep it in the local
             // config only.
-            if (MainWindow.MainModel.Admin)
+            if (ShowWindow.MainWindow.MainModel.Admin)
             {
 
                 object obj = new
                 {
                     selectstr = JsonConvert.SerializeObject(SelectItem)
                 };
-                string url = Constant.Web2Url + "/Api/NewClient/NetDisk/Ajax.aspx?uids=" + MainWindow.userIdSec + "&action=SaveUploadSetting";
+                string url = Constant.Web2Url + "/Api/NewClient/NetDisk/Ajax.aspx?uids=" + ShowWindow.MainWindow.userIdSec + "&action=SaveUploadSetting";
                 ResponseUrlInfo info = JsonConvert.DeserializeObject<ResponseUrlInfo>(Utils.Post(url, JsonConvert.SerializeObject(obj), true));
                 if (!info.st)
                 {
-                    MainWindow.scriptCallbackManager.ShowErrorInfo(info.errormsg, 3000);
+                    ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(info.errormsg, 3000);
                 }
             }
             // The dialog closes with a true result even when the server save fails, because the
