@@ -7,6 +7,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -77,7 +78,7 @@ namespace Renbetor.Tests
         }
 
         /// <summary>The update service, its centre API on a loopback listener and the main client's socket.</summary>
-        private static readonly Lazy<(ZenreVik.Manage, BlockingCollection<Kehu51SocketMsgInfo>, string)> service = new Lazy<(ZenreVik.Manage, BlockingCollection<Kehu51SocketMsgInfo>, string)>(() =>
+        private static readonly Lazy<(ZenreVik.Manage, BlockingCollection<Kehu51SocketMsgInfo>, string, Kehu51Socket)> service = new Lazy<(ZenreVik.Manage, BlockingCollection<Kehu51SocketMsgInfo>, string, Kehu51Socket)>(() =>
         {
             byte[] zip;
             using (MemoryStream stream = new MemoryStream())
@@ -121,12 +122,19 @@ namespace Renbetor.Tests
             client.OnReceiveMsg += msg => received.Add(msg);
             client.Conn();
             Assert.True(conned.Wait(5000));
-            return (new ZenreVik.Manage(null), received, TestSetup.NewFolder("install"));
+            ZenreVik.Manage manage = new ZenreVik.Manage(null);
+            // Its connection is named by the identity reply that follows the connect.
+            Thread.Sleep(1000);
+            return (manage, received, TestSetup.NewFolder("install"), client);
         });
+
+        internal static ZenreVik.Manage ServiceManage => service.Value.Item1;
+        internal static BlockingCollection<Kehu51SocketMsgInfo> ServiceReceived => service.Value.Item2;
+        internal static Kehu51Socket ServiceClient => service.Value.Item4;
 
         private static string CheckUpdate(string app, params string[] expected)
         {
-            var (manage, received, install) = service.Value;
+            var (manage, received, install, _) = service.Value;
             manage.CheckUpdate("{\"AppName\":\"" + app + "\",\"Version\":1,\"MainPath\":\"" + install.Replace("\\", "\\\\") + "\",\"MessageID\":\"m-" + app + "\"}");
             foreach (string msgtype in expected)
             {
@@ -161,6 +169,28 @@ namespace Renbetor.Tests
         {
             CheckUpdate("SipDriver", "13099", "13102", "13081");
             Assert.False(Directory.Exists(Path.Combine(ZenreVik.Constant.MainPath, "UpdateTemp", "SipDriver", "2")));
+        }
+    }
+}
+
+namespace Renbetor.Tests
+{
+    [Collection("gateway")]
+    public class SubProgramTests
+    {
+        /// <summary>The main client asks the update service, through the gateway, for a missing helper program.</summary>
+        [Fact]
+        public void The_main_client_asks_the_update_service_for_a_missing_helper_program()
+        {
+            var window = (BrariTia.MainWindow)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(BrariTia.MainWindow));
+            window.kehu51Socket = UpdaterTests.ServiceClient;
+            BrariTia.Helper.UpdateHelper.InitiSubProgram(window, "sip", "renbetor_sip", 0, false);
+
+            Kehu51SocketMsgInfo answer = TestSetup.Take(UpdaterTests.ServiceReceived);
+            Assert.Equal("13081", answer.msgtype);
+            ZenreVik.UpdateInfo asked = UpdaterTests.ServiceManage.updateList.Single(x => x.AppName == "renbetor_sip");
+            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sip"), asked.MainPath);
+            Assert.Equal(new[] { "renbetor_sip" }, asked.KillProcess);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace BrariTia.Services
         public static List<FilesInfo> GetQueuedUploads()
         {
             return Query("select * from UpDownFiles where upOrDown=1 and fileStatus in (@none,@runing) order by id",
-                new SQLiteParameter("@none", (int)FileStatus.None),
+                new SQLiteParameter("@none", (object)(int)FileStatus.None),
                 new SQLiteParameter("@runing", (int)FileStatus.Runing));
         }
 
