@@ -94,30 +94,11 @@ namespace Renbetor.Tests
         [Fact]
         public void HttpUtils_gets_posts_json_and_posts_forms()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
-            HttpListener http = new HttpListener();
-            http.Prefixes.Add(url);
-            http.Start();
-            new Thread(() =>
-            {
-                while (http.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = http.GetContext(); } catch (HttpListenerException) { return; }
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    byte[] reply = Encoding.UTF8.GetBytes(context.Request.HttpMethod + "|" + context.Request.ContentType + "|" + context.Request.Url.Query + "|" + body + "|中");
-                    context.Response.OutputStream.Write(reply);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
+            string url = TestSetup.StartHttp((request, body) => Encoding.UTF8.GetBytes(request.HttpMethod + "|" + request.ContentType + "|" + request.Url.Query + "|" + body + "|中")) + "/";
 
             Assert.Equal("GET||?a=1||中", HttpUtils.Get(url + "?a=1"));
             Assert.Equal("POST|application/json||{\"k\":\"值\"}|中", HttpUtils.Post(url, "{\"k\":\"值\"}", true));
             Assert.Equal("POST|application/x-www-form-urlencoded||token=t1&sourceaction=4|中", HttpUtils.Post(url, new Dictionary<string, string> { { "token", "t1" }, { "sourceaction", "4" } }));
-            http.Stop();
         }
 
         /// <summary>The replies are read as the login jobs read them: data re-serialised into its type.</summary>

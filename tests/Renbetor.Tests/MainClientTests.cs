@@ -204,27 +204,12 @@ namespace Renbetor.Tests
         {
             FileService.InitTable();
             var received = new List<string>();
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string api = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            HttpListener http = new HttpListener();
-            http.Prefixes.Add(api + "/");
-            http.Start();
-            new Thread(() =>
+            string api = TestSetup.StartHttp((request, body) =>
             {
-                while (http.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = http.GetContext(); } catch (HttpListenerException) { return; }
-                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                    lock (received)
-                        received.Add(context.Request.Url.AbsolutePath);
-                    byte[] reply = Encoding.UTF8.GetBytes(body.Contains("refuse me") ? "{\"st\":false,\"errormsg\":\"空间不足\"}" : "{\"st\":true,\"data\":\"f-77\"}");
-                    context.Response.OutputStream.Write(reply);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
+                lock (received)
+                    received.Add(request.Url.AbsolutePath);
+                return Encoding.UTF8.GetBytes(body.Contains("refuse me") ? "{\"st\":false,\"errormsg\":\"空间不足\"}" : "{\"st\":true,\"data\":\"f-77\"}");
+            });
             Constant.NetDiskApi = api;
 
             FileUpDownHelper helper = FileUpDownHelper.getInstance(null);
@@ -247,7 +232,6 @@ namespace Renbetor.Tests
 
             Assert.Equal("f-77", helper.UploadCloudFilePub(Path.Combine(folder, "ok.txt"), "模板.docx", 0, 0, true, out string message, "", 0, 0));
             Assert.Equal("", message);
-            http.Stop();
         }
 
         [Fact]

@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Loader;
@@ -44,6 +46,31 @@ namespace Renbetor.Tests
             string path = Path.Combine(RunRoot, name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
+        }
+
+        /// <summary>
+        /// A loopback HTTP server answering each request with reply(path and query, body); returns its base URL.
+        /// </summary>
+        public static string StartHttp(Func<HttpListenerRequest, string, byte[]> reply)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            HttpListener http = new HttpListener();
+            http.Prefixes.Add(url + "/");
+            http.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext context = http.GetContext();
+                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                    context.Response.OutputStream.Write(reply(context.Request, body));
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return url;
         }
 
         public static T Take<T>(BlockingCollection<T> items, int milliseconds = 10000)

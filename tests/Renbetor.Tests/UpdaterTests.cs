@@ -92,27 +92,15 @@ namespace Renbetor.Tests
             File.WriteAllBytes(md5File, zip);
             string md5 = ZenreVik.Utils.GetMD5(md5File);
 
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string api = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            HttpListener http = new HttpListener();
-            http.Prefixes.Add(api + "/");
-            http.Start();
-            new Thread(() =>
+            string api = null;
+            api = TestSetup.StartHttp((request, body) =>
             {
-                while (true)
-                {
-                    HttpListenerContext context = http.GetContext();
-                    string app = context.Request.QueryString["appname"];
-                    byte[] body = context.Request.Url.AbsolutePath == "/update.zip" ? zip : Encoding.UTF8.GetBytes(
-                        app == "BTDriver" ? "{\"Update\":1,\"AppName\":\"BTDriver\",\"Url\":\"" + api + "/update.zip\",\"MD5\":\"" + md5 + "\",\"Version\":2}"
-                        : app == "SipDriver" ? "{\"Update\":1,\"AppName\":\"SipDriver\",\"Url\":\"" + api + "/update.zip\",\"MD5\":\"0123\",\"Version\":2}"
-                        : "{\"Update\":0}");
-                    context.Response.OutputStream.Write(body);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
+                string app = request.QueryString["appname"];
+                return request.Url.AbsolutePath == "/update.zip" ? zip : Encoding.UTF8.GetBytes(
+                    app == "BTDriver" ? "{\"Update\":1,\"AppName\":\"BTDriver\",\"Url\":\"" + api + "/update.zip\",\"MD5\":\"" + md5 + "\",\"Version\":2}"
+                    : app == "SipDriver" ? "{\"Update\":1,\"AppName\":\"SipDriver\",\"Url\":\"" + api + "/update.zip\",\"MD5\":\"0123\",\"Version\":2}"
+                    : "{\"Update\":0}");
+            });
             ZenreVik.Constant.CenterApi = api;
 
             Kehu51Socket client = new Kehu51Socket(Kehu51SocketDevice.PcClient) { _socketIP = "127.0.0.1" };
