@@ -46,6 +46,7 @@ namespace BrariTia
         public MainModel MainModel = new MainModel();
 
         private DispatcherTimer fileTimer;
+        private bool hasLogin;
 
         public MainWindow()
         {
@@ -54,6 +55,7 @@ namespace BrariTia
             PrintService.InitTable();
             BTCallerService.InitTable();
             FileService.InitTable();
+            hasLogin = ReadLogin();
             MainManage = new MainManage(this);
             scriptCallbackManager = new ScriptCallbackManager(Name, "");
             noticeWindow = new NoticeWindow(this);
@@ -61,7 +63,7 @@ namespace BrariTia
         }
 
         /// <summary>
-        /// 读取登录：Token.dll（token|serverid）；快速登录时 token 取自保存的登录
+        /// 读取登录：Token.dll（token|serverid）；快速登录时 token 取自保存的登录。网页地址随之设置，所以在各窗口之前读取
         /// </summary>
         public bool ReadLogin()
         {
@@ -131,7 +133,7 @@ namespace BrariTia
             bool login = false;
             try
             {
-                login = ReadLogin() && await Task.Run(LoadUserInfo);
+                login = hasLogin && await Task.Run(LoadUserInfo);
             }
             catch (Exception ex)
             {

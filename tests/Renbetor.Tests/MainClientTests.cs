@@ -277,5 +277,42 @@ namespace Renbetor.Tests
             string msg = adbHelper.ConvertMsg(new { userid = "7", adbmsg = "{\"Oid\":5,\"Type\":32}" });
             Assert.Equal("{\"userid\":\"7\",\"adbmsg\":\"{\\\"Oid\\\":5,\\\"Type\\\":32}\"}", Encoding.UTF8.GetString(Convert.FromBase64String(msg)));
         }
+
+        [Fact]
+        public void The_main_window_socket_hands_the_updater_end_notice_to_the_bluetooth_helper()
+        {
+            var window = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+            BTCallerHelper.DisposeInstance();
+            typeof(MainWindow).GetMethod("Kehu51Socket_OnReceiveMsg").Invoke(window, new object[] { new melmeRex.Kehu51SocketMsgInfo { fromdevice = 103, todevice = 20, msgtype = "13081", msg = "{\"status\":-1}" } });
+            Assert.True(BTCallerHelper.getInstance(window).BTUpdateOver);
+            BTCallerHelper.DisposeInstance();
+        }
+
+        [Fact]
+        public void The_login_handed_over_by_the_launcher_sets_the_urls_loads_the_user_and_is_saved_for_auto_login()
+        {
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Token.dll"), "tk9|7");
+            var window = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+            window.MainModel = new BrariTia.Model.MainModel();
+            Assert.True((bool)typeof(MainWindow).GetMethod("ReadLogin").Invoke(window, null));
+            Assert.Equal("https://7.crm.example", Constant.WebUrl);
+            Assert.Equal("https://72.crm.example", Constant.Web2Url);
+
+            string query = null;
+            Constant.Web2Url = TestSetup.StartHttp((request, body) =>
+            {
+                query = request.Url.PathAndQuery;
+                return Encoding.UTF8.GetBytes("{\"st\":true,\"data\":{\"userId\":12,\"userIdSec\":\"u12\",\"companyId\":3,\"isElectric\":1,\"teamCreateManID\":12}}");
+            });
+            Assert.True((bool)typeof(MainWindow).GetMethod("LoadUserInfo").Invoke(window, null));
+            Assert.Equal("/Api/NewClient/GetUserInfo.aspx?token=tk9", query);
+            Assert.Equal(12, window.userId);
+            Assert.Equal("u12", window.userIdSec);
+            Assert.Equal(3, window.companyId);
+            Assert.True(window.MainModel.Admin);
+            Assert.Equal("tk9", TelroVel.Utils.GetLoginToken());
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Token.dll"));
+            PubManage.DeleteCache();
+        }
     }
 }
