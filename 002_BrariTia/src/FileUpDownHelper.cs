@@ -263,9 +263,9 @@ namespace BrariTia
                 byte[] buffer = new byte[64 * 1024];
                 long sent = 0;
                 int read;
-                while ((read = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                while ((read = await stream.ReadAsync(buffer, 0, buffer.Length).ConfigureAwait(false)) > 0)
                 {
-                    await target.WriteAsync(buffer, 0, read);
+                    await target.WriteAsync(buffer, 0, read).ConfigureAwait(false);
                     sent += read;
                     if (progress != null && !progress(sent, stream.Length))
                     {

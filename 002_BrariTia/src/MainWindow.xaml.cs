@@ -145,6 +145,11 @@ namespace BrariTia
                 return;
             }
 
+            string webView2Dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebView2");
+            if (Directory.Exists(webView2Dir) && Constant.CoreWebView2Environment == null)
+            {
+                Constant.CoreWebView2Environment = await Microsoft.Web.WebView2.Core.CoreWebView2Environment.CreateAsync(webView2Dir);
+            }
             new WebViewHelper(this).Init(MainWebView);
             await WebViewHelper.InitWebView(MainWebView, "winformBrower", scriptCallbackManager);
             await MainWebView.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(Constant.INIT_JS);

@@ -314,5 +314,26 @@ namespace Renbetor.Tests
             File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Token.dll"));
             PubManage.DeleteCache();
         }
+
+        [Fact]
+        public void The_export_sizes_its_columns_by_content_and_keeps_only_multi_row_merges()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            XSSFWorkbook workbook = new XSSFWorkbook();
+            var sheet = workbook.CreateSheet("导出");
+            var row = sheet.CreateRow(0);
+            row.CreateCell(0).SetCellValue("客户名称");
+            row.CreateCell(1).SetCellValue(new string('x', 80));
+            typeof(ExportManage).GetMethod("SetExcelWidthAuto", flags).Invoke(null, new object[] { sheet, 2, true, 0 });
+            Assert.Equal(13 * 256, sheet.GetColumnWidth(0));
+            Assert.Equal(50 * 256, sheet.GetColumnWidth(1));
+
+            var merges = new List<BrariTia.Entity.Export.ExcelMerginInfo>();
+            var pending = new List<BrariTia.Entity.Export.ExcelMerginInfo> { new() { RowBegin = 1, RowEnd = 3 }, new() { RowBegin = 4, RowEnd = 4 } };
+            typeof(ExportManage).GetMethod("HandleMerginInfo", flags).Invoke(null, new object[] { merges, pending });
+            Assert.Single(merges);
+            Assert.Equal(3, merges[0].RowEnd);
+            Assert.Empty(pending);
+        }
     }
 }

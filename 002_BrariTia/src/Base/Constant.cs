@@ -37,21 +37,9 @@ namespace BrariTia.Base
         public static DateTime DefaultTime = new DateTime(1900, 1, 1);
         public static DateTime MaxTime = new DateTime(9999, 12, 31);
 
-        private static CoreWebView2Environment coreWebView2Environment;
         /// <summary>
-        /// 存在 BaseDirectory\WebView2（固定版本运行时）时使用它
+        /// 存在 BaseDirectory\WebView2（固定版本运行时）时由主窗口创建；为空时使用默认环境
         /// </summary>
-        public static CoreWebView2Environment CoreWebView2Environment
-        {
-            get
-            {
-                if (coreWebView2Environment == null)
-                {
-                    string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebView2");
-                    coreWebView2Environment = CoreWebView2Environment.CreateAsync(Directory.Exists(dir) ? dir : null).GetAwaiter().GetResult();
-                }
-                return coreWebView2Environment;
-            }
-        }
+        public static CoreWebView2Environment CoreWebView2Environment;
     }
 }
