@@ -158,6 +158,9 @@ namespace BrariTia
             NoticeWindowHelper.getInstance(this).LogonSucess();
             InitKehu51Socket();
             new USBDevice().InitializeHook(this);
+            // 已插着的蓝牙适配器和手机：启动时检查一次，之后随设备插拔（USBDevice）
+            _ = Task.Run(() => InstallBTDeviceHelper.getInstance(this).AutoRun(false));
+            _ = Task.Run(() => UsbInitMobileServer(null));
 
             fileTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             fileTimer.Tick += (s, args) => CheckLauncherFiles();
