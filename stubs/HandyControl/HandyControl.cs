@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
@@ -54,8 +55,9 @@ namespace HandyControl.Controls
     {
         public ButtonGroup()
         {
-            ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(StackPanel)) { });
-            ItemsPanel.VisualTree.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            ItemsPanel = new ItemsPanelTemplate(panel);
         }
     }
 
@@ -63,14 +65,24 @@ namespace HandyControl.Controls
     {
     }
 
-    /// <summary>The placeholder text of a text box, shown as its tooltip while it is empty.</summary>
+    /// <summary>The placeholder text of a text box, drawn in grey behind it while it is empty.</summary>
     public static class InfoElement
     {
         public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.RegisterAttached(
             "Placeholder", typeof(string), typeof(InfoElement), new PropertyMetadata(string.Empty, (d, e) =>
             {
-                if (d is FrameworkElement element)
-                    element.ToolTip = e.NewValue;
+                if (d is System.Windows.Controls.TextBox textBox)
+                {
+                    VisualBrush hint = new VisualBrush(new TextBlock { Text = (string)e.NewValue, Foreground = System.Windows.Media.Brushes.Gray, Margin = new Thickness(4, 2, 0, 0) })
+                    {
+                        Stretch = System.Windows.Media.Stretch.None,
+                        AlignmentX = AlignmentX.Left,
+                        AlignmentY = AlignmentY.Center
+                    };
+                    void Update() => textBox.Background = string.IsNullOrEmpty(textBox.Text) ? hint : System.Windows.Media.Brushes.White;
+                    textBox.TextChanged += (s, args) => Update();
+                    Update();
+                }
             }));
 
         public static void SetPlaceholder(DependencyObject element, string value) => element.SetValue(PlaceholderProperty, value);
