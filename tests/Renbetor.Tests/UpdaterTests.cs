@@ -112,7 +112,7 @@ namespace Renbetor.Tests
             Assert.True(conned.Wait(5000));
             ZenreVik.Manage manage = new ZenreVik.Manage(null);
             // Its connection is named by the identity reply that follows the connect.
-            Thread.Sleep(1000);
+            Thread.Sleep(2000);
             return (manage, received, TestSetup.NewFolder("install"), client);
         });
 
