@@ -59,10 +59,7 @@ namespace BrariTia.Base
 
         public static void DeleteFile(string file)
         {
-            if (File.Exists(file))
-            {
-                File.Delete(file);
-            }
+            PubManage.DeleteFile(file);
         }
 
         /// <summary>
