@@ -27,6 +27,10 @@ namespace BrariTia
         /// 上传完成后告知手机打开的文件
         /// </summary>
         private readonly HashSet<int> openOnPhone = new HashSet<int>();
+        /// <summary>
+        /// 页面下载：文件路径 → 行 id 与最后记录的进度
+        /// </summary>
+        private readonly Dictionary<string, (int id, long percent)> downloads = new Dictionary<string, (int id, long percent)>();
 
         private FileUpDownHelper(MainWindow _mainWindow)
         {
@@ -77,25 +81,30 @@ namespace BrariTia
         }
 
         /// <summary>
-        /// 页面下载的进度：按文件路径记录为一行下载
+        /// 页面下载的进度：按文件路径记录为一行下载；进度没变时不写
         /// </summary>
         public void AddDownLoad(string filePath, long percent)
         {
-            FilesInfo info = FileService.GetDownloadByPath(filePath);
-            long size = File.Exists(filePath) ? new FileInfo(filePath).Length : 0;
-            int id = info != null ? info.id : FileService.AddFile(new FilesInfo
+            lock (downloads)
             {
-                upOrDown = 2,
-                fileStatus = FileStatus.Runing,
-                fileName = Path.GetFileName(filePath),
-                filePath = filePath,
-                createtime = DateTime.Now
-            });
-            FileService.UpdateProgress(id, percent);
-            FileService.UpdateFileStatus(id, percent >= 100 ? FileStatus.Down : FileStatus.Runing, "");
-            if (info == null || percent >= 100)
-            {
-                RefreshList();
+                if (downloads.TryGetValue(filePath, out var last) && last.percent == percent)
+                    return;
+                FilesInfo info = last.id > 0 ? null : FileService.GetDownloadByPath(filePath);
+                int id = last.id > 0 ? last.id : info != null ? info.id : FileService.AddFile(new FilesInfo
+                {
+                    upOrDown = 2,
+                    fileStatus = FileStatus.Runing,
+                    fileName = Path.GetFileName(filePath),
+                    filePath = filePath,
+                    createtime = DateTime.Now
+                });
+                downloads[filePath] = (id, percent);
+                FileService.UpdateProgress(id, percent);
+                FileService.UpdateFileStatus(id, percent >= 100 ? FileStatus.Down : FileStatus.Runing, "");
+                if (last.id == 0 && info == null || percent >= 100)
+                {
+                    RefreshList();
+                }
             }
         }
 
@@ -138,8 +147,13 @@ namespace BrariTia
             DateTime start = DateTime.Now;
             try
             {
+                DateTime lastCheck = DateTime.MinValue;
                 string fids = Send(info.filePath, info.fileName, 0, 0, false, "", 0, 0, (sent, total) =>
                 {
+                    // 每半秒（及最后一块）读一次状态、记一次进度，不是每块都读写数据库
+                    if (sent < total && (DateTime.Now - lastCheck).TotalMilliseconds < 500)
+                        return true;
+                    lastCheck = DateTime.Now;
                     FilesInfo now = FileService.GetFile(info.id);
                     if (now == null || now.fileStatus == FileStatus.Pause || now.fileStatus == FileStatus.Delete)
                         return false;
