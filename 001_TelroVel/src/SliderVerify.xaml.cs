@@ -23,6 +23,14 @@ namespace TelroVel
         public SliderVerify()
         {
             InitializeComponent();
+            // 再次显示时重新验证
+            IsVisibleChanged += (s, e) =>
+            {
+                if (IsVisible)
+                {
+                    Restart();
+                }
+            };
         }
 
         private double MaxLeft
@@ -32,9 +40,10 @@ namespace TelroVel
 
         private void SliderThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
+            // 通过后仍在显示（如发送失败）：再拖动即重新验证
             if (isPassed)
             {
-                return;
+                Restart();
             }
             double left = Math.Min(MaxLeft, Math.Max(0, Canvas.GetLeft(SliderThumb) + e.HorizontalChange));
             Canvas.SetLeft(SliderThumb, left);

@@ -118,8 +118,8 @@ namespace BrariTia
         {
             PubManage.DeleteCache();
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenLogin.dll"), string.Empty);
+            // 登录程序见到 OpenLogin.dll 时结束本程序并删除标记
             System.Diagnostics.Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TelroVel.exe"));
-            ExitApp();
         }
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
@@ -156,7 +156,8 @@ namespace BrariTia
             MainWebView.CoreWebView2.Navigate(string.Format("{0}/App/PCClientMain.aspx?token={1}", Constant.WebUrl, token));
 
             NoticeWindowHelper.getInstance(this).LogonSucess();
-            InitKehu51Socket();
+            // 网关连接建立后，其余部分才经它发送
+            await InitKehu51Socket();
             new USBDevice().InitializeHook(this);
             // 已插着的蓝牙适配器和手机：启动时检查一次，之后随设备插拔（USBDevice）
             _ = Task.Run(() => InstallBTDeviceHelper.getInstance(this).AutoRun(false));
@@ -197,12 +198,13 @@ namespace BrariTia
         /// <summary>
         /// 连接网关（不占用窗口线程）
         /// </summary>
-        private void InitKehu51Socket()
+        private Task InitKehu51Socket()
         {
-            Task.Run(() =>
+            return Task.Run(() =>
             {
                 var socket = new Kehu51Socket(Kehu51SocketDevice.PcClient, userId ?? 0);
-                socket.OnReceiveMsg += Kehu51Socket_OnReceiveMsg;
+                // 消息在接收线程上到达，交给窗口线程处理
+                socket.OnReceiveMsg += (msgObj) => Dispatcher.BeginInvoke(new Action(() => Kehu51Socket_OnReceiveMsg(msgObj)));
                 socket.OnError += (msg) => Utils.WriteLog(msg);
                 kehu51Socket = socket;
                 socket.Conn();
@@ -237,6 +239,11 @@ namespace BrariTia
                 case GateWayMsgTypeEnum.Notice_DownloadError:
                     NoticeDTO noticeDTO = new NoticeDTO { id = JObject.Parse(msgObj.msg).Value<string>("uuid") ?? string.Empty };
                     NoticeWindowHelper.getInstance(this).ReceiveMsg(type, noticeDTO);
+                    break;
+                case GateWayMsgTypeEnum.BTCallInNew:
+                    // 蓝牙来电：与其它蓝牙通话状态一样，Msg 为来电的 BTMsgCallerDTO
+                    BTMsgCallerDTO caller = JsonConvert.DeserializeObject<BTMsgCallerDTO>(JsonConvert.DeserializeObject<AdbMsgEntity>(msgObj.msg).Msg);
+                    NoticeWindowHelper.getInstance(this).ReceiveMsg(type, new NoticeDTO { id = NoticeWindowHelper.BTCallMsgID, title = caller.pid == 0 ? "未知呼叫" : caller.linkmanname + "[" + caller.cusname + "]", subtitle = caller.telshow });
                     break;
                 default:
                     BTCallerHelper.getInstance(this).ReceiveMsg(msgObj);

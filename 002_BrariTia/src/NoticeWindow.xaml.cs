@@ -19,7 +19,6 @@ namespace BrariTia {
         public NoticeWindow(MainWindow _mainWindow) {
             mainWindow = _mainWindow;
             InitializeComponent();
-            LoadPage();
             this.Loaded += NoticeWindow_Loaded;
             this.ShowInTaskbar=false;
         }
@@ -51,6 +50,7 @@ namespace BrariTia {
                 // Loaded handler has finished, so initialize it here first.
                 if(NoticeWebVew2.CoreWebView2==null) {
                     await WebViewHelper.InitWebView(this.NoticeWebVew2, "winformBrower", new ScriptCallbackManager(Name, "notice_webview"));
+                    LoadPage();
                 }
                 await NoticeWebVew2.CoreWebView2.ExecuteScriptAsync(jsFun);
             } catch(Exception) {
@@ -77,6 +77,7 @@ namespace BrariTia {
         private async void NoticeWebVew2_Loaded(object sender, RoutedEventArgs e) {
             if(NoticeWebVew2.CoreWebView2==null) {
                 await WebViewHelper.InitWebView(this.NoticeWebVew2, "winformBrower", new ScriptCallbackManager(Name, "notice_webview"));
+                LoadPage();
             }
         }
     }

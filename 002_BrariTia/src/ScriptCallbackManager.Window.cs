@@ -44,6 +44,19 @@ namespace BrariTia
         {
             MessageHelper.ShowSuccessInfo(msg, ms);
         }
+
+        /// <summary>
+        /// 通知页面显示通知窗口 ms 毫秒
+        /// </summary>
+        public void ShowNoticeWindow(int ms)
+        {
+            windowObj.ShowNoticeWindow(ms, null);
+        }
+
+        public void HideNoticeWindow()
+        {
+            windowObj.Dispatcher.Invoke(windowObj.noticeWindow.Hide);
+        }
         #endregion
 
         #region 对话框

@@ -279,6 +279,37 @@ namespace Renbetor.Tests
         }
 
         [Fact]
+        public void The_pages_compile_under_the_names_that_the_start_opens()
+        {
+            using var reader = new System.Resources.ResourceReader(typeof(App).Assembly.GetManifestResourceStream("Renbetor_Main.g.resources"));
+            var names = new List<string>();
+            var entries = reader.GetEnumerator();
+            while (entries.MoveNext())
+                names.Add((string)entries.Key);
+            Assert.Contains("checkwindow.baml", names);
+            Assert.Contains("loadingwindow.baml", names);
+        }
+
+        [Fact]
+        public void The_phone_link_ends_its_receive_loop_when_the_phone_closes_the_connection()
+        {
+            var link = (Kehu51Socket_USB)RuntimeHelpers.GetUninitializedObject(typeof(Kehu51Socket_USB));
+            int messages = 0;
+            link.OnReceive += msg => messages++;
+            TcpListener phone = new TcpListener(IPAddress.Loopback, 0);
+            phone.Start();
+            Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            client.Connect((IPEndPoint)phone.LocalEndpoint);
+            typeof(Kehu51Socket_USB).GetField("_client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(link, client);
+            phone.AcceptSocket().Close();
+            Thread receive = new Thread(() => typeof(Kehu51Socket_USB).GetMethod("Receive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(link, null));
+            receive.Start();
+            Assert.True(receive.Join(5000));
+            Assert.Equal(0, messages);
+            Assert.False(client.Connected);
+        }
+
+        [Fact]
         public void The_main_window_socket_hands_the_updater_end_notice_to_the_bluetooth_helper()
         {
             var window = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));

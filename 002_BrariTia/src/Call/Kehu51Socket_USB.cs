@@ -224,6 +224,12 @@ namespace BrariTia.Call
                         // a multibyte character split across reads, arrives in pieces.
                         byte[] result = new byte[1024];
                         int receiveLength = _client.Receive(result);
+                        if (receiveLength == 0)
+                        {
+                            // 0 字节：手机端已关闭连接（拔出或手机应用未监听）。关闭后本循环结束，由连接定时器重连
+                            _client.Close();
+                            continue;
+                        }
                         string msg = Encoding.UTF8.GetString(result, 0, receiveLength);
                         if (!IsHeartbeatReturn(msg))
                         {
