@@ -1415,7 +1415,7 @@ namespace BrariTia
                 case OpenScene.EditTemplate:
                     if (!string.IsNullOrEmpty(openParam.parentWindowName) && !string.IsNullOrEmpty(openParam.saveCallBackFunc))
                     {
-                        Base.ShowWindow.PubWindows.FirstOrDefault(x => x.Name == openParam.parentWindowName)?.execJs(openParam.saveCallBackFunc + "()");
+                        Base.ShowWindow.PubWindows.FirstOrDefault(x => x.ID == openParam.parentWindowName)?.execJs(openParam.saveCallBackFunc + "()");
                     }
                     break;
             }

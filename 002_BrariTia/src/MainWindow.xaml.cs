@@ -162,6 +162,7 @@ namespace BrariTia
             // 已插着的蓝牙适配器和手机：启动时检查一次，之后随设备插拔（USBDevice）
             _ = Task.Run(() => InstallBTDeviceHelper.getInstance(this).AutoRun(false));
             _ = Task.Run(() => UsbInitMobileServer(null));
+            CallRecordrHelper.getInstance(this).StartUpload();
 
             fileTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             fileTimer.Tick += (s, args) => CheckLauncherFiles();
@@ -359,7 +360,7 @@ namespace BrariTia
                             ShowWindow.ImWindow?.execJs(js);
                             break;
                         case ExecJsWindow.PubWindow:
-                            ShowWindow.PubWindows.FirstOrDefault(x => x.Name == windowName)?.execJs(js);
+                            ShowWindow.PubWindows.FirstOrDefault(x => x.ID == windowName)?.execJs(js);
                             break;
                     }
                 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text;
 using System.Linq;
 using System.Windows;
 using BrariTia.Base;
@@ -54,7 +56,16 @@ namespace BrariTia
             {
                 PubWebView.CoreWebView2.NavigationCompleted += async (s, args) => await PubWebView.CoreWebView2.ExecuteScriptAsync(para.OnLoadJs);
             }
-            PubWebView.CoreWebView2.Navigate(GetUrl(para.URL));
+            if (para.IsPost)
+            {
+                // 以表单 POST 打开：PostKey=PostValue
+                byte[] body = Encoding.UTF8.GetBytes(Uri.EscapeDataString(para.PostKey) + "=" + Uri.EscapeDataString(para.PostValue));
+                PubWebView.CoreWebView2.NavigateWithWebResourceRequest(PubWebView.CoreWebView2.Environment.CreateWebResourceRequest(GetUrl(para.URL), "POST", new MemoryStream(body), "Content-Type: application/x-www-form-urlencoded"));
+            }
+            else
+            {
+                PubWebView.CoreWebView2.Navigate(GetUrl(para.URL));
+            }
         }
 
         /// <summary>

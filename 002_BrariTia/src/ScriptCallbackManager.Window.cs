@@ -7,6 +7,7 @@ using BrariTia.ClientEnum;
 using BrariTia.Dialog;
 using BrariTia.Entity;
 using BrariTia.Helper;
+using BrariTia.Services;
 using BrariTia.SubWin.Upload;
 using IWshRuntimeLibrary;
 using Newtonsoft.Json;
@@ -25,12 +26,10 @@ namespace BrariTia
         /// 页面所在窗口的名称（PubWindow 按此查找）
         /// </summary>
         public string windowName;
-        public string webViewName;
 
         public ScriptCallbackManager(string _windowName, string _webViewName)
         {
             windowName = _windowName;
-            webViewName = _webViewName;
             windowObj = ShowWindow.MainWindow;
         }
 
@@ -150,13 +149,24 @@ namespace BrariTia
             });
         }
 
+        public void ExpandCallWindow()
+        {
+            ShowWindow.MainWindow.Dispatcher.Invoke(() => ShowWindow.CallWindow?.ExpandCallWindow());
+        }
+
+        public void CollapseCallWindow()
+        {
+            ShowWindow.MainWindow.Dispatcher.Invoke(() => ShowWindow.CallWindow?.CollapseCallWindow());
+        }
+
         /// <summary>
-        /// 通话最小化条
+        /// 通话最小化条：通话窗口隐藏，由条上的还原再显示
         /// </summary>
         public void OpenMinCall(string callCardJson)
         {
             ShowWindow.MainWindow.Dispatcher.Invoke(() =>
             {
+                ShowWindow.CallWindow?.Hide();
                 CallCardInfo callCardInfo = JsonConvert.DeserializeObject<CallCardInfo>(callCardJson);
                 if (ShowWindow.MinCall == null)
                 {
@@ -171,8 +181,30 @@ namespace BrariTia
             });
         }
 
+        public void SetMinCallType(int pid, int callType)
+        {
+            ShowWindow.MainWindow.Dispatcher.Invoke(() => ShowWindow.MinCall?.SetCallType(pid, callType));
+        }
+
+        public void SetMinCallTimeText(int pid, string callTimeText)
+        {
+            ShowWindow.MainWindow.Dispatcher.Invoke(() => ShowWindow.MinCall?.SetCallTimeText(pid, callTimeText));
+        }
+
+        /// <summary>
+        /// 粘贴：剪贴板中的图片、文件或路径交给页面的上传
+        /// </summary>
+        public void PasteFile()
+        {
+            ShowWindow.MainWindow.Dispatcher.Invoke(new MainWindowHelper(windowObj).PasteFile);
+        }
+
         private static ClipboardMenu clipboardMenu;
         private static ClipboardMenuForFastInput clipboardMenuForFastInput;
+        /// <summary>
+        /// 保持鼠标钩子可达：钩子设着时其回调不可被回收
+        /// </summary>
+        private static MouseHelper mouseHelper;
 
         /// <summary>
         /// 复制号码后的菜单（在鼠标处显示）
@@ -185,7 +217,7 @@ namespace BrariTia
                 {
                     clipboardMenu = new ClipboardMenu(ShowWindow.MainWindow);
                     clipboardMenuForFastInput = new ClipboardMenuForFastInput(ShowWindow.MainWindow);
-                    new MouseHelper(clipboardMenu, clipboardMenuForFastInput);
+                    mouseHelper = new MouseHelper(clipboardMenu, clipboardMenuForFastInput);
                 }
                 System.Windows.Window menu = fastInput ? clipboardMenuForFastInput : clipboardMenu;
                 if (fastInput)
@@ -232,6 +264,7 @@ namespace BrariTia
                 {
                     ShowWindow.UpDownListWindow = new UpDownListWindow();
                 }
+                ShowWindow.UpDownListWindow.SetPosition();
                 ShowWindow.UpDownListWindow.Show();
                 ShowWindow.UpDownListWindow.Activate();
             });
@@ -316,6 +349,14 @@ namespace BrariTia
         public void AdbSendMessage(string msg)
         {
             adbHelper.SendMessage(windowObj, windowObj.userId.ToString(), msg);
+        }
+
+        /// <summary>
+        /// 手机通话中等待手机上传的录音（pid 为 0 时全部）
+        /// </summary>
+        public string GetMobileFileHistory(int pid)
+        {
+            return Utils.ResponseUrlStr("", BTCallerService.GetMobileFileHistory(pid));
         }
         #endregion
     }

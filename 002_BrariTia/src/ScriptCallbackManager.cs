@@ -17,6 +17,7 @@ using System.Data;
 using System.Net.Http;
 using BrariTia.Entity.Export;
 using BrariTia.SubWin.Print;
+using BrariTia.Services;
 
 namespace BrariTia
 {
@@ -669,6 +670,42 @@ namespace BrariTia
                 errorInfo = "",
                 data = returnObj
             });
+        }
+
+        /// <summary>
+        /// 加入打印队列：printInfoJson 为 PrintInfo 的 json，记在当前公司、用户下
+        /// </summary>
+        public void AddPrintInfo(string printInfoJson)
+        {
+            PrintInfo model = JsonConvert.DeserializeObject<PrintInfo>(printInfoJson);
+            model.CompanyID = ShowWindow.MainWindow.companyId ?? 0;
+            model.UserID = ShowWindow.MainWindow.userId ?? 0;
+            PrintService.AddPrintInfo(model);
+        }
+
+        public void UpdatePrintStatus(int printListID, int printStatus, string failReason)
+        {
+            PrintService.UpdatePrintStatus(printListID, (PrintStatusEnum)printStatus, failReason);
+        }
+
+        public void ClearPrintList()
+        {
+            PrintService.ClearPrintList(ShowWindow.MainWindow.companyId ?? 0, ShowWindow.MainWindow.userId ?? 0);
+        }
+
+        public void PausePrintList()
+        {
+            PrintService.PausePrintList(ShowWindow.MainWindow.companyId ?? 0, ShowWindow.MainWindow.userId ?? 0);
+        }
+
+        public void ContinuePrintList()
+        {
+            PrintService.ContinuePrintList(ShowWindow.MainWindow.companyId ?? 0, ShowWindow.MainWindow.userId ?? 0);
+        }
+
+        public int GetPrintPreCount(int curPrintListID)
+        {
+            return PrintService.GetPrintPreCount(ShowWindow.MainWindow.companyId ?? 0, ShowWindow.MainWindow.userId ?? 0, curPrintListID);
         }
 
         public void ClosePrintListWindow()

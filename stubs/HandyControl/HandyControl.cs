@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
 
 [assembly: XmlnsDefinition("https://handyorg.github.io/handycontrol", "HandyControl.Controls")]
 [assembly: XmlnsDefinition("https://handyorg.github.io/handycontrol", "HandyControl.Data")]
@@ -20,8 +19,6 @@ namespace HandyControl.Data
     public enum ShowAnimation
     {
         None,
-        HorizontalMove,
-        VerticalMove,
         Fade
     }
 }
@@ -128,7 +125,7 @@ namespace HandyControl.Controls
     /// <summary>A borderless window in the bottom-right corner of the work area holding the content.</summary>
     public class Notification : Window
     {
-        public static Notification Show(object content, HandyControl.Data.ShowAnimation showAnimation = HandyControl.Data.ShowAnimation.None, bool staysOpen = false, int waitTime = 6)
+        public static Notification Show(object content, HandyControl.Data.ShowAnimation showAnimation = HandyControl.Data.ShowAnimation.None, bool staysOpen = false)
         {
             if (content is FrameworkElement element && Window.GetWindow(element) is Notification old)
             {
@@ -157,16 +154,6 @@ namespace HandyControl.Controls
                 notification.Loaded += (s, e) => notification.BeginAnimation(OpacityProperty, new DoubleAnimation(1, TimeSpan.FromMilliseconds(300)));
             }
             notification.Show();
-            if (!staysOpen)
-            {
-                DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(waitTime) };
-                timer.Tick += (s, e) =>
-                {
-                    timer.Stop();
-                    notification.Close();
-                };
-                timer.Start();
-            }
             return notification;
         }
     }

@@ -146,6 +146,62 @@ namespace Renbetor.Tests
         }
 
         [Fact]
+        public void The_page_queues_pauses_continues_and_clears_print_jobs_of_the_logged_in_user()
+        {
+            PrintService.InitTable();
+            var window = (MainWindow)RuntimeHelpers.GetUninitializedObject(typeof(MainWindow));
+            window.companyId = new Random().Next(100000, 900000);
+            window.userId = 5;
+            ShowWindow.MainWindow = window;
+            var bridge = new ScriptCallbackManager("", "");
+            bridge.AddPrintInfo("{\"IndexID\":1,\"IndexTitle\":\"单1\"}");
+            bridge.AddPrintInfo("{\"IndexID\":2,\"IndexTitle\":\"单2\",\"CompanyID\":1}");
+            var list = PrintService.GetAllPrintList(window.companyId.Value, 5);
+            Assert.Equal(new[] { 1, 2 }, list.Select(x => x.IndexID));
+            Assert.Equal(2, bridge.GetPrintPreCount(list[1].PrintListID));
+            bridge.UpdatePrintStatus(list[0].PrintListID, (int)PrintStatusEnum.Printing, "");
+            bridge.PausePrintList();
+            Assert.Equal(new[] { PrintStatusEnum.Printing, PrintStatusEnum.Pause }, PrintService.GetAllPrintList(window.companyId.Value, 5).Select(x => x.PrintStatus));
+            bridge.ContinuePrintList();
+            Assert.Equal(PrintStatusEnum.Waiting, PrintService.GetAllPrintList(window.companyId.Value, 5)[1].PrintStatus);
+            bridge.ClearPrintList();
+            Assert.Empty(PrintService.GetAllPrintList(window.companyId.Value, 5));
+        }
+
+        [Fact]
+        public void A_recording_is_uploaded_once_and_a_phone_call_recording_waits_for_the_phone()
+        {
+            BTCallerService.InitTable();
+            var uploads = new List<string>();
+            Constant.NetDiskApi = TestSetup.StartHttp((request, body) =>
+            {
+                lock (uploads)
+                    uploads.Add(body);
+                return Encoding.UTF8.GetBytes("{\"st\":true,\"data\":\"f-9\"}");
+            });
+            int pid = new Random().Next(100000, 900000), phonePid = pid + 1;
+            foreach (int id in new[] { pid, phonePid })
+            {
+                BTCallerService.InsertRecord(new BlueToothCallRecord { pid = id, tel = "13812345678", callInfo = "{}", callOutMode = CallOutMode.BluetoothCall });
+                BTCallerService.UpdateCallStatus(id, CallStatus.CallEnd, DateTime.Now, 30);
+                BTCallerService.AddRecordFile(id, "dialout_" + id + ".mp3");
+            }
+            BTCallerService.SwitchCallMode(phonePid, 1);
+            string recording = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"Record/{DateTime.Now:yyyyMMdd}/{pid}-over.mp3");
+            Directory.CreateDirectory(Path.GetDirectoryName(recording));
+            File.WriteAllText(recording, "voice");
+            // A new recording waits three whole seconds before it is picked up.
+            Thread.Sleep(4000);
+            CallRecordrHelper.getInstance(null).UploadRecordFiles();
+            CallRecordrHelper.getInstance(null).UploadRecordFiles();
+
+            Assert.Single(uploads, body => body.Contains("dialout_" + pid + ".mp3") && body.Contains("voice"));
+            Assert.DoesNotContain(uploads, body => body.Contains("dialout_" + phonePid));
+            Assert.Equal(CallStatus.RecordUpload, BTCallerService.GetModel(pid).status);
+            Assert.Single(BTCallerService.GetMobileFileHistory(phonePid));
+        }
+
+        [Fact]
         public void A_call_record_goes_from_waiting_to_connected_to_ended_and_its_recording_is_queued()
         {
             BTCallerService.InitTable();

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
-using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -186,10 +184,7 @@ namespace BrariTia.Base
         /// </summary>
         public static string GetJsContent(string url)
         {
-            using (HttpClient client = new HttpClient())
-            {
-                return Encoding.UTF8.GetString(client.GetByteArrayAsync(url).Result);
-            }
+            return TelroVel.HttpUtils.Get(url);
         }
 
         /// <summary>

@@ -11,10 +11,11 @@ namespace BrariTia.Helper
     {
         private ClipboardMenu clipboardMenu;
         private ClipboardMenuForFastInput clipboardMenuForFastInput;
+        private MouseHook mouseHook;
         public MouseHelper(ClipboardMenu clipboardMenuInput, ClipboardMenuForFastInput _clipboardMenuForFastInput) {
             clipboardMenu = clipboardMenuInput;
             clipboardMenuForFastInput = _clipboardMenuForFastInput;
-            MouseHook mouseHook = new MouseHook();
+            mouseHook = new MouseHook();
             mouseHook.MouseUp += new System.Windows.Forms.MouseEventHandler(mouseHook_MouseUp);
             mouseHook.Start();
         }

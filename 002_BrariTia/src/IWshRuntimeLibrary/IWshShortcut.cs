@@ -10,6 +10,7 @@ namespace IWshRuntimeLibrary
     /// type exactly or calls bind to the wrong members.
     /// </summary>
     [ComImport, TypeIdentifier, DefaultMember("FullName"), Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshShortcut
     {
         /// <summary>
