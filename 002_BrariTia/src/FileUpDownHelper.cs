@@ -81,27 +81,34 @@ namespace BrariTia
         }
 
         /// <summary>
-        /// 页面下载的进度：按文件路径记录为一行下载；进度没变时不写
+        /// 页面下载的进度：按文件路径记录为一行下载（大小 totalBytes，已收字节按百分比记下）；进度没变时不写
         /// </summary>
-        public void AddDownLoad(string filePath, long percent)
+        public void AddDownLoad(string filePath, long percent, long totalBytes)
         {
             lock (downloads)
             {
                 if (downloads.TryGetValue(filePath, out var last) && last.percent == percent)
                     return;
-                FilesInfo info = last.id > 0 ? null : FileService.GetDownloadByPath(filePath);
-                int id = last.id > 0 ? last.id : info != null ? info.id : FileService.AddFile(new FilesInfo
+                int id = last.id > 0 ? last.id : FileService.AddFile(new FilesInfo
                 {
                     upOrDown = 2,
                     fileStatus = FileStatus.Runing,
                     fileName = Path.GetFileName(filePath),
                     filePath = filePath,
+                    fileSize = totalBytes,
                     createtime = DateTime.Now
                 });
                 downloads[filePath] = (id, percent);
-                FileService.UpdateProgress(id, percent);
+                long received = totalBytes * percent / 100;
+                FileService.UpdateProgress(id, received);
                 FileService.UpdateFileStatus(id, percent >= 100 ? FileStatus.Down : FileStatus.Runing, "");
-                if (last.id == 0 && info == null || percent >= 100)
+                SetRow(id, row =>
+                {
+                    row.Percent = percent;
+                    row.ExSize = Utils.FormatBytesStr(received);
+                    row.ExSizeLong = received;
+                });
+                if (last.id == 0 || percent >= 100)
                 {
                     RefreshList();
                 }
@@ -140,7 +147,7 @@ namespace BrariTia
         /// <summary>
         /// 上传一个文件；暂停或取消时中止，错误记在该行
         /// </summary>
-        public void Upload(FilesInfo info)
+        private void Upload(FilesInfo info)
         {
             FileService.UpdateFileStatus(info.id, FileStatus.Runing, "");
             SetRow(info.id, row => row.FileStatus = FileStatus.Runing);

@@ -12,9 +12,12 @@ namespace BrariTia
             mainWindow = _mainWindow;
         }
 
-        public void AddDownLoad(string filePath, long percent)
+        /// <summary>
+        /// 页面下载的进度（百分比）与文件大小
+        /// </summary>
+        public void AddDownLoad(string filePath, long percent, long totalBytes)
         {
-            FileUpDownHelper.getInstance(mainWindow).AddDownLoad(filePath, percent);
+            FileUpDownHelper.getInstance(mainWindow).AddDownLoad(filePath, percent, totalBytes);
         }
 
         /// <summary>

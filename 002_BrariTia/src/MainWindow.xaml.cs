@@ -165,7 +165,12 @@ namespace BrariTia
             CallRecordrHelper.getInstance(this).StartUpload();
 
             fileTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
-            fileTimer.Tick += (s, args) => CheckLauncherFiles();
+            // 每秒也启动上传队列：列表中“继续”的、重启前排队的与队列结束时才加入的上传
+            fileTimer.Tick += (s, args) =>
+            {
+                CheckLauncherFiles();
+                FileUpDownHelper.getInstance(this).Start();
+            };
             fileTimer.Start();
         }
 

@@ -74,7 +74,7 @@ namespace BrariTia
                 return;
             }
             Console.WriteLine(doc.ResultFilePath + (100 * doc.BytesReceived / (long)doc.TotalBytesToReceive.Value).ToString());
-            _windowObj.MainManage.AddDownLoad(doc.ResultFilePath, 100 * doc.BytesReceived / (long)doc.TotalBytesToReceive.Value);
+            _windowObj.MainManage.AddDownLoad(doc.ResultFilePath, 100 * doc.BytesReceived / (long)doc.TotalBytesToReceive.Value, (long)doc.TotalBytesToReceive.Value);
         }
 
         /// <summary>

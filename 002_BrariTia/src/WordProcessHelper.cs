@@ -8,11 +8,11 @@ using NPOI.XWPF.UserModel;
 namespace BrariTia
 {
     /// <summary>
-    /// 模板文档（.docx 或文本）中的参数 {表-字段} 与图片
+    /// 模板文档（.docx 或文本）中的参数 {表-字段}、{字段} 与图片
     /// </summary>
     public class WordProcessHelper
     {
-        private static readonly Regex paramRegex = new Regex(@"\{[^{}\r\n]+?-[^{}\r\n]+?\}");
+        private static readonly Regex paramRegex = new Regex(@"\{[^{}\r\n]+\}");
 
         /// <summary>
         /// 文档中写的参数（含大括号，不重复，按出现顺序）；pageText 为文档全文
@@ -43,7 +43,7 @@ namespace BrariTia
         }
 
         /// <summary>
-        /// 段落与表格单元格的文字（一段一行）
+        /// 页眉、正文段落与表格单元格、页脚的文字（一段一行）
         /// </summary>
         private static string ReadText(string path)
         {
@@ -53,6 +53,8 @@ namespace BrariTia
             using (FileStream stream = File.OpenRead(path))
             using (XWPFDocument doc = new XWPFDocument(stream))
             {
+                foreach (XWPFHeader header in doc.HeaderList)
+                    text.AppendLine(header.Text);
                 foreach (IBodyElement element in doc.BodyElements)
                 {
                     if (element is XWPFParagraph paragraph)
@@ -66,6 +68,8 @@ namespace BrariTia
                                 text.AppendLine(cell.GetText());
                     }
                 }
+                foreach (XWPFFooter footer in doc.FooterList)
+                    text.AppendLine(footer.Text);
             }
             return text.ToString();
         }

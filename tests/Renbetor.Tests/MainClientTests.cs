@@ -291,12 +291,42 @@ namespace Renbetor.Tests
         }
 
         [Fact]
+        public void A_paused_upload_continues_once_the_queue_is_started_again()
+        {
+            FileService.InitTable();
+            Constant.NetDiskApi = TestSetup.StartHttp((request, body) => Encoding.UTF8.GetBytes("{\"st\":true,\"data\":\"f-5\"}"));
+            string path = Path.Combine(TestSetup.NewFolder("continue"), "paused.txt");
+            File.WriteAllText(path, "paused");
+            int id = FileService.AddFile(new FilesInfo { upOrDown = 1, fileStatus = FileStatus.Pause, fileName = "paused.txt", filePath = path, createtime = DateTime.Now });
+            // "继续" writes Runing; the main window's timer starts the queue.
+            FileService.UpdateFileStatus(id, FileStatus.Runing, "");
+            FileUpDownHelper.getInstance(null).Start();
+            for (int i = 0; i < 100 && FileService.GetFile(id).fileStatus != FileStatus.Down; i++)
+                Thread.Sleep(100);
+            Assert.Equal("f-5", FileService.GetFile(id).url);
+        }
+
+        [Fact]
+        public void A_page_download_keeps_one_row_with_its_size_and_received_bytes()
+        {
+            FileService.InitTable();
+            string path = Path.Combine(TestSetup.NewFolder("download"), "report.pdf");
+            FileUpDownHelper.getInstance(null).AddDownLoad(path, 25, 2048);
+            FileUpDownHelper.getInstance(null).AddDownLoad(path, 50, 2048);
+            FilesInfo row = Assert.Single(FileUpDownHelper.GetShowFileList(2, 20), f => f.filePath == path);
+            Assert.Equal(2048, row.fileSize);
+            Assert.Equal(1024, row.exSize);
+            Assert.Equal(FileStatus.Runing, row.fileStatus);
+        }
+
+        [Fact]
         public void A_template_document_gives_its_parameters_and_tells_its_signature_picture()
         {
             byte[] signature = File.ReadAllBytes(Path.Combine(TestSetup.OutputRoot, "..", "..", "002_BrariTia", "src", "images", "blank.png"));
             string path = Path.Combine(TestSetup.NewFolder("docx"), "template.docx");
             XWPFDocument doc = new XWPFDocument();
-            doc.CreateParagraph().CreateRun().SetText("客户：{客户-名称}  金额：{工单-金额-大写}");
+            doc.CreateParagraph().CreateRun().SetText("客户：{客户-名称}  金额：{工单-金额-大写}  {服务内容}");
+            doc.CreateHeaderFooterPolicy().CreateHeader(NPOI.XWPF.Model.XWPFHeaderFooterPolicy.DEFAULT).CreateParagraph().CreateRun().SetText("单号：{工单号}");
             var table = doc.CreateTable(1, 2);
             table.GetRow(0).GetCell(0).SetText("{产品-型号}");
             table.GetRow(0).GetCell(1).SetText("{客户-名称}");
@@ -305,14 +335,16 @@ namespace Renbetor.Tests
                 doc.Write(fs);
 
             WordProcessHelper helper = new WordProcessHelper();
-            Assert.Equal(new[] { "{客户-名称}", "{工单-金额-大写}", "{产品-型号}" }, helper.GetContentParamList(path, out string pageText));
+            Assert.Equal(new[] { "{工单号}", "{客户-名称}", "{工单-金额-大写}", "{服务内容}", "{产品-型号}" }, helper.GetContentParamList(path, out string pageText));
             Assert.Contains("客户：", pageText);
             Assert.True(helper.IsExistsImage(path, signature));
             Assert.False(helper.IsExistsImage(path, new byte[] { 1, 2, 3 }));
 
             string text = Path.Combine(Path.GetDirectoryName(path), "template.txt");
             File.WriteAllText(text, "{a-b} {c} {a-b}");
-            Assert.Equal(new[] { "{a-b}" }, helper.GetContentParamList(text, out _));
+            Assert.Equal(new[] { "{a-b}", "{c}" }, helper.GetContentParamList(text, out _));
+            // The blank template that "add template" starts from.
+            Assert.Empty(helper.GetContentParamList(Path.Combine(TestSetup.OutputRoot, "TemplateFile", "afterservicepaper.docx"), out _));
         }
 
         [Fact]

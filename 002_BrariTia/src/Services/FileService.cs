@@ -82,15 +82,6 @@ namespace BrariTia.Services
                 new SQLiteParameter("@runing", (int)FileStatus.Runing));
         }
 
-        /// <summary>
-        /// 下载文件所在的行（页面下载按路径记录）
-        /// </summary>
-        public static FilesInfo GetDownloadByPath(string filePath)
-        {
-            List<FilesInfo> list = Query("select * from UpDownFiles where upOrDown=2 and filePath=@filePath order by id desc limit 1", new SQLiteParameter("@filePath", filePath));
-            return list.Count > 0 ? list[0] : null;
-        }
-
         public static void UpdateFileStatus(int id, FileStatus status, string msg)
         {
             SQLiteHelper.ExecuteNonQuery("update UpDownFiles set fileStatus=@fileStatus,errormsg=@errormsg where id=@id",
