@@ -156,12 +156,6 @@ namespace BrariTia
             MainWebView.CoreWebView2.Navigate(string.Format("{0}/App/PCClientMain.aspx?token={1}", Constant.WebUrl, token));
 
             NoticeWindowHelper.getInstance(this).LogonSucess();
-            // 网关连接建立后，其余部分才经它发送
-            await InitKehu51Socket();
-            new USBDevice().InitializeHook(this);
-            // 已插着的蓝牙适配器和手机：启动时检查一次，之后随设备插拔（USBDevice）
-            _ = Task.Run(() => InstallBTDeviceHelper.getInstance(this).AutoRun(false));
-            _ = Task.Run(() => UsbInitMobileServer(null));
             CallRecordrHelper.getInstance(this).StartUpload();
 
             fileTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
@@ -172,6 +166,13 @@ namespace BrariTia
                 FileUpDownHelper.getInstance(this).Start();
             };
             fileTimer.Start();
+
+            // 网关连接建立后，其余部分才经它发送
+            await InitKehu51Socket();
+            new USBDevice().InitializeHook(this);
+            // 已插着的蓝牙适配器和手机：启动时检查一次，之后随设备插拔（USBDevice）
+            _ = Task.Run(() => InstallBTDeviceHelper.getInstance(this).AutoRun(false));
+            _ = Task.Run(() => UsbInitMobileServer(null));
         }
 
         #region 托盘
