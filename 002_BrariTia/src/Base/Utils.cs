@@ -180,14 +180,6 @@ namespace BrariTia.Base
         }
 
         /// <summary>
-        /// 下载 css/js 内容
-        /// </summary>
-        public static string GetJsContent(string url)
-        {
-            return TelroVel.HttpUtils.Get(url);
-        }
-
-        /// <summary>
         /// 读取程序内的图片资源（如 images/signature.png）
         /// </summary>
         public static byte[] LoadEmbeddedImage(string path)

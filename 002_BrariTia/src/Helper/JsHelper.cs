@@ -29,7 +29,7 @@ namespace BrariTia.Helper
                     }
                     // Each entry is tagged "style--" or "script--" so the caller can tell CSS from
                     // JS; order follows the tags in the page.
-                    list.Add("style--" + Utils.GetJsContent(src));
+                    list.Add("style--" + Utils.Get(src));
                 }
                 //获取js
                 else if (val.StartsWith("<script"))
@@ -40,7 +40,7 @@ namespace BrariTia.Helper
                     {
                         src = origin + src;
                     }
-                    list.Add("script--" + Utils.GetJsContent(src));
+                    list.Add("script--" + Utils.Get(src));
                 }
             }
             return list.ToArray();
