@@ -7,8 +7,10 @@ namespace TelroVel
         /// <summary>
         /// {0} 为登录返回的 serverid
         /// </summary>
-        public static string WebUrl = "https://{0}.crm.example";
-        public static string Web2Url = "https://{0}2.crm.example";
+        public static readonly string WebUrlFormat = "https://{0}.crm.example";
+        public static readonly string Web2UrlFormat = "https://{0}2.crm.example";
+        public static string WebUrl = WebUrlFormat;
+        public static string Web2Url = Web2UrlFormat;
         /// <summary>
         /// 外部调用参数（链接、showmain），主程序读取（与主程序 Constant 相同）
         /// </summary>

@@ -448,14 +448,14 @@ namespace TelroVel
                 if (BindMobilePopup.IsOpen)
                 {
                     BindMobileError.Text = message;
-                    // Clears the error line after 3 seconds. A newer message can be wiped early by
-                    // an older timer that is still running.
+                    // Clears the error line after 3 seconds, unless a newer message has replaced it.
                     var task = new System.Threading.Tasks.Task(new Action(() =>
                     {
                         System.Threading.Thread.Sleep(3000);
                         Dispatcher.Invoke(new Action(() =>
                         {
-                            BindMobileError.Text = string.Empty;
+                            if (BindMobileError.Text == message)
+                                BindMobileError.Text = string.Empty;
                         }));
                     }));
                     task.Start();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Web;
 
 namespace TelroVel
 {
@@ -45,8 +46,10 @@ namespace TelroVel
             byte[] buffer = _encode.GetBytes(body);
             // ContentLength is a byte count and must be set before GetRequestStream.
             hwr.ContentLength = buffer.Length;
-            Stream ss = hwr.GetRequestStream();
-            ss.Write(buffer, 0, buffer.Length);
+            using (Stream ss = hwr.GetRequestStream())
+            {
+                ss.Write(buffer, 0, buffer.Length);
+            }
             using (StreamReader sr = new StreamReader(((HttpWebResponse)hwr.GetResponse()).GetResponseStream(), _encode))
             {
                 return sr.ReadToEnd();
@@ -61,10 +64,10 @@ namespace TelroVel
             StringBuilder builder = new StringBuilder();
             foreach (string key in postData.Keys)
             {
-                builder.AppendFormat("&{0}={1}", key, postData[key]);
+                builder.AppendFormat("&{0}={1}", WebUtility.UrlEncode(key), WebUtility.UrlEncode(postData[key]));
             }
 
-            // Pairs are joined as given with no URL-encoding. Trimming removes the leading '&'. An
+            // Keys and values are URL-encoded (UTF-8). Trimming removes the leading '&'. An
             // empty dictionary sends an empty body.
             byte[] buffder = Encoding.UTF8.GetBytes(builder.ToString().Trim(new char[] { '&' }));
             Stream LineData = http.GetRequestStream();
@@ -85,10 +88,11 @@ namespace TelroVel
             StringBuilder builder = new StringBuilder();
             foreach (string key in postData.Keys)
             {
-                builder.AppendFormat("&{0}={1}", key, postData[key]);
+                builder.AppendFormat("&{0}={1}", HttpUtility.UrlEncode(key, encoding), HttpUtility.UrlEncode(postData[key], encoding));
             }
 
-            // The same encoding is used for the body and for reading the response.
+            // Keys and values are URL-encoded in the given encoding, which is also used for the body
+            // and for reading the response.
             byte[] buffder = encoding.GetBytes(builder.ToString().Trim(new char[] { '&' }));
             Stream LineData = http.GetRequestStream();
             LineData.Write(buffder, 0, buffder.Length);

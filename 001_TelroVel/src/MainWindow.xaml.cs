@@ -509,7 +509,7 @@ namespace TelroVel
                 {
                     string pcclient = Utils.GetUUID();
                     //用户登录
-                    var responseResult = JsonConvert.DeserializeObject<ResponseUrlInfo>(HttpUtils.Post(Constant.CenterApi + "/API/PCClient/userlogin_newclient.aspx?username=" + username + "&password=" + Utils.Md532(password, true) + "&logintype=3&deviceid=" + Utils.GetDeviceID() + "&devicename=" + Dns.GetHostEntry("localhost").HostName + "&sourceAction=4&versionno=" + version + "&versionid=" + version.Replace(".", "") + "&os=" + Utils.GetOperatingSystem() + "&pcclientuuid=" + pcclient, string.Empty, true));
+                    var responseResult = JsonConvert.DeserializeObject<ResponseUrlInfo>(HttpUtils.Post(Constant.CenterApi + "/API/PCClient/userlogin_newclient.aspx?username=" + Uri.EscapeDataString(username) + "&password=" + Utils.Md532(password, true) + "&logintype=3&deviceid=" + Utils.GetDeviceID() + "&devicename=" + Dns.GetHostEntry("localhost").HostName + "&sourceAction=4&versionno=" + version + "&versionid=" + version.Replace(".", "") + "&os=" + Utils.GetOperatingSystem() + "&pcclientuuid=" + pcclient, string.Empty, true));
                     if (responseResult.st)
                     {
                         LoginReturnInfo returnInfo = JsonConvert.DeserializeObject<LoginReturnInfo>(JsonConvert.SerializeObject(responseResult.data));
@@ -552,8 +552,8 @@ namespace TelroVel
             }
             else
             {
-                Constant.WebUrl = string.Format(Constant.WebUrl, serverid);
-                Constant.Web2Url = string.Format(Constant.Web2Url, serverid);
+                Constant.WebUrl = string.Format(Constant.WebUrlFormat, serverid);
+                Constant.Web2Url = string.Format(Constant.Web2UrlFormat, serverid);
             }
 
             this.Dispatcher.Invoke((Action)(() =>
@@ -601,7 +601,7 @@ namespace TelroVel
                 {
                     string pcclient = Utils.GetUUID();
                     //用户登录
-                    var responseResult = JsonConvert.DeserializeObject<ResponseUrlInfo>(HttpUtils.Post(Constant.CenterApi + "/API/PCClient/userlogin_newclient.aspx?username=" + mobile + "&password=" + code + "&logintype=1&deviceid=" + Utils.GetDeviceID() + "&devicename=" + Dns.GetHostEntry("localhost").HostName + "&sourceAction=4&versionno=" + version + "&versionid=" + version.Replace(".", "") + "&os=" + Utils.GetOperatingSystem() + "&pcclientuuid=" + pcclient, string.Empty, true));
+                    var responseResult = JsonConvert.DeserializeObject<ResponseUrlInfo>(HttpUtils.Post(Constant.CenterApi + "/API/PCClient/userlogin_newclient.aspx?username=" + Uri.EscapeDataString(mobile) + "&password=" + Uri.EscapeDataString(code) + "&logintype=1&deviceid=" + Utils.GetDeviceID() + "&devicename=" + Dns.GetHostEntry("localhost").HostName + "&sourceAction=4&versionno=" + version + "&versionid=" + version.Replace(".", "") + "&os=" + Utils.GetOperatingSystem() + "&pcclientuuid=" + pcclient, string.Empty, true));
                     if (responseResult.st)
                     {
                         LoginReturnInfo returnInfo = JsonConvert.DeserializeObject<LoginReturnInfo>(JsonConvert.SerializeObject(responseResult.data));
@@ -709,7 +709,7 @@ namespace TelroVel
         /// <param name="logintype"></param>
         private bool LoginCheck(string username, string password, int logintype, bool ismd5)
         {
-            string ret = HttpUtils.Post(string.Format("{0}/users/CenterLoginValidate.aspx?username={1}&password={2}&logintype={3}&ismd5={4}&sourceAction=4&isnewlogincheck=1", Constant.CenterApi, username, password, logintype, ismd5 ? 1 : 0), string.Empty, true);
+            string ret = HttpUtils.Post(string.Format("{0}/users/CenterLoginValidate.aspx?username={1}&password={2}&logintype={3}&ismd5={4}&sourceAction=4&isnewlogincheck=1", Constant.CenterApi, Uri.EscapeDataString(username), Uri.EscapeDataString(password), logintype, ismd5 ? 1 : 0), string.Empty, true);
 
             try
             {

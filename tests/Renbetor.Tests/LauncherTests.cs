@@ -99,6 +99,13 @@ namespace Renbetor.Tests
             Assert.Equal("GET||?a=1||中", HttpUtils.Get(url + "?a=1"));
             Assert.Equal("POST|application/json||{\"k\":\"值\"}|中", HttpUtils.Post(url, "{\"k\":\"值\"}", true));
             Assert.Equal("POST|application/x-www-form-urlencoded||token=t1&sourceaction=4|中", HttpUtils.Post(url, new Dictionary<string, string> { { "token", "t1" }, { "sourceaction", "4" } }));
+            // Form values with separators arrive whole, in both form overloads.
+            var form = new Dictionary<string, string> { { "name", "a&b=c d+" }, { "n", "值" } };
+            foreach (string echo in new[] { HttpUtils.Post(url, form), HttpUtils.Post(url, form, Encoding.UTF8) })
+            {
+                var fields = System.Web.HttpUtility.ParseQueryString(echo.Split('|')[3]);
+                Assert.Equal(new[] { "a&b=c d+", "值" }, new[] { fields["name"], fields["n"] });
+            }
         }
 
         /// <summary>The replies are read as the login jobs read them: data re-serialised into its type.</summary>
