@@ -1,5 +1,6 @@
 using LitJson;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -22,6 +23,7 @@ namespace melmeRex
 
         public Socket _clientSocket = null;
         private byte[] _buffer = null;
+        private readonly object _connLock = new object();
 
         public delegate void _OnConned();
 
@@ -93,47 +95,97 @@ namespace melmeRex
             }
         }
 
-        private void Init()
+        private void Init(bool retry = true)
         {
-            _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            _buffer = new byte[1024];
-
-            // _socketIP is the first IPv4 address of this host, not loopback, so the gateway must
-            // listen on that interface.
-            IPAddress ip = IPAddress.Parse(_socketIP);
-            IPEndPoint endpoint = new IPEndPoint(ip, _socketPort);
-            try
+            string error = null;
+            // A send and the reconnect after an error may get here at once: one connects, the
+            // other then finds the socket connected.
+            lock (_connLock)
             {
-                _clientSocket.Connect(endpoint);
-            }
-            catch (Exception ex)
-            {
-                ReturnError($"连接服务器失败：{ex.Message}");
-                return;
+                if (_clientSocket != null && _clientSocket.Connected)
+                    return;
+                _clientSocket?.Close();
+                _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                _buffer = new byte[1024];
+
+                // _socketIP is the first IPv4 address of this host, not loopback, so the gateway must
+                // listen on that interface.
+                IPAddress ip = IPAddress.Parse(_socketIP);
+                IPEndPoint endpoint = new IPEndPoint(ip, _socketPort);
+                try
+                {
+                    _clientSocket.Connect(endpoint);
+                }
+                catch (Exception ex)
+                {
+                    error = $"连接服务器失败：{ex.Message}";
+                }
+
+                if (error == null)
+                {
+                    // Receiving runs on a background thread so it never keeps the application alive
+                    // on exit.
+                    Thread thread = new Thread(ReceiveMsg);
+                    thread.IsBackground = true;
+                    thread.Start();
+                    return;
+                }
             }
 
-            // Receiving runs on a background thread so it never keeps the application alive on
-            // exit.
-            Thread thread = new Thread(ReceiveMsg);
-            thread.IsBackground = true;
-            thread.Start();
+            // With retry, ReturnError tries again until connected; a send only reports the failure
+            // and its message is dropped.
+            if (retry)
+                ReturnError(error);
+            else
+                OnError?.Invoke(error);
         }
 
         private void ReceiveMsg()
         {
+            // This thread keeps to the socket it was started for, even once a reconnect has
+            // replaced it.
+            Socket socket = _clientSocket;
+            byte[] buffer = _buffer;
+            // Messages have no framing: bytes are gathered until each JSON object closes.
+            List<byte> pending = new List<byte>();
+            int depth = 0;
+            bool inString = false, escaped = false;
             while (true)
             {
                 bool isError = false;
                 string ex_msg = string.Empty;
                 try
                 {
-                    // Each Receive is treated as one whole JSON message of at most 1024 bytes;
-                    // there is no length prefix or delimiter.
-                    int len = _clientSocket.Receive(_buffer);
-                    // Receive returns 0 when the peer closes, giving an empty string that
-                    // HandleReceiveMsg ignores, so the loop keeps spinning.
-                    string json = Encoding.UTF8.GetString(_buffer, 0, len);
-                    HandleReceiveMsg(json);
+                    int len = socket.Receive(buffer);
+                    // Receive returns 0 when the peer closes.
+                    if (len == 0)
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    for (int i = 0; i < len; i++)
+                    {
+                        byte b = buffer[i];
+                        if (depth == 0 && b != (byte)'{')
+                            continue;
+                        pending.Add(b);
+                        if (inString)
+                        {
+                            if (escaped)
+                                escaped = false;
+                            else if (b == (byte)'\\')
+                                escaped = true;
+                            else if (b == (byte)'"')
+                                inString = false;
+                        }
+                        else if (b == (byte)'"')
+                            inString = true;
+                        else if (b == (byte)'{')
+                            depth++;
+                        else if (b == (byte)'}' && --depth == 0)
+                        {
+                            string json = Encoding.UTF8.GetString(pending.ToArray());
+                            pending.Clear();
+                            HandleReceiveMsg(json);
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -144,15 +196,16 @@ namespace melmeRex
                 if (isError)
                 {
                     // ReturnError may reconnect and start a new receive thread; this thread then
-                    // returns and ends.
+                    // returns and ends. Shutdown throws on a reset connection, which is closed
+                    // all the same.
                     try
                     {
-                        _clientSocket.Shutdown(SocketShutdown.Both);
-                        ReturnError($"接收消息异常：{ex_msg}");
+                        socket.Shutdown(SocketShutdown.Both);
                     }
                     catch (Exception)
                     {
                     }
+                    ReturnError($"接收消息异常：{ex_msg}");
                     return;
                 }
             }
@@ -194,7 +247,7 @@ namespace melmeRex
             {
                 InitGateWay();
                 Thread.Sleep(1000);
-                Init();
+                Init(false);
             }
 
             if (_clientSocket != null && _clientSocket.Connected)
@@ -221,7 +274,7 @@ namespace melmeRex
             {
                 InitGateWay();
                 Thread.Sleep(1000);
-                Init();
+                Init(false);
             }
 
             if (_clientSocket != null && _clientSocket.Connected)
@@ -263,15 +316,22 @@ namespace melmeRex
         {
             OnError?.Invoke(msg);
 
-            // Reconnects only when the socket reports disconnected; the wait of 3 to 7 whole
-            // seconds staggers retries. Since Init calls back here on failure, retries repeat on
-            // the calling thread until a connect succeeds.
-            if (!_clientSocket.Connected)
+            // Reconnects while the socket reports disconnected; the wait of 3 to 7 whole seconds
+            // staggers retries, which repeat on the calling thread until a connect succeeds (here
+            // or in a send).
+            while (!_clientSocket.Connected)
             {
                 Thread.Sleep(new Random().Next(3, 8) * 1000);
-                InitGateWay();
-                Thread.Sleep(1000);
-                Init();
+                try
+                {
+                    InitGateWay();
+                    Thread.Sleep(1000);
+                    Init(false);
+                }
+                catch (Exception ex)
+                {
+                    OnError?.Invoke(ex.Message);
+                }
             }
         }
 

@@ -76,6 +76,41 @@ namespace Renbetor.Tests
         }
 
         [Fact]
+        public void Messages_are_cut_from_the_stream_a_closed_gateway_is_reconnected_and_a_missing_one_drops_the_send()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var (socket, received, _) = Client(Kehu51SocketDevice.PcClient, 7, "127.0.0.1", port);
+            using (Socket peer = listener.AcceptSocket())
+            {
+                static string Data(string msg) => "{\"issysmsg\":false,\"fromdevice\":103,\"todevice\":20,\"msgtype\":\"1\",\"msg\":\"" + msg + "\"}";
+                // Two messages in one write, then one longer than the receive buffer in two writes.
+                peer.Send(Encoding.UTF8.GetBytes(Data("a{\\\"}") + Data("b")));
+                byte[] big = Encoding.UTF8.GetBytes(Data(new string('x', 3000)));
+                peer.Send(big, 0, 1500, SocketFlags.None);
+                Thread.Sleep(200);
+                peer.Send(big, 1500, big.Length - 1500, SocketFlags.None);
+                Assert.Equal("a{\"}", TestSetup.Take(received).msg);
+                Assert.Equal("b", TestSetup.Take(received).msg);
+                Assert.Equal(3000, TestSetup.Take(received).msg.Length);
+                peer.Shutdown(SocketShutdown.Both);
+            }
+            // The gateway closed the connection: the client connects again.
+            var again = listener.AcceptSocketAsync();
+            Assert.True(again.Wait(15000));
+            again.Result.Dispose();
+            listener.Stop();
+
+            // No gateway listening: a send reports the failure and returns, dropping its message.
+            Kehu51Socket lonely = new Kehu51Socket(Kehu51SocketDevice.PcClient) { _socketIP = "127.0.0.1", _socketPort = port };
+            BlockingCollection<string> errors = new BlockingCollection<string>();
+            lonely.OnError += msg => errors.Add(msg);
+            Assert.True(System.Threading.Tasks.Task.Run(() => lonely.SendMsg("1", "{}", Kehu51SocketDevice.Update)).Wait(10000));
+            Assert.StartsWith("连接服务器失败", TestSetup.Take(errors));
+        }
+
+        [Fact]
         public void The_gateway_stand_in_routes_by_device_and_user()
         {
             var (pc, pcReceived, pcConned) = Client(Kehu51SocketDevice.PcClient, 5, "127.0.0.1", 15156);
