@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -70,9 +71,10 @@ namespace ZenreVik
            
         }
 
-        private void Init()
+        private void Init(bool retry = true)
         {
 
+            _clientSocket?.Close();
             _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             _buffer = new byte[1024];
             // 将获取到的字符串转换成IP地址
@@ -84,7 +86,11 @@ namespace ZenreVik
             }
             catch (Exception e)
             {
-                ReturnError("连接服务器失败：" + e.Message);
+                // 重试时 ReturnError 一直重连到连上为止；发送时只报告失败，消息丢弃
+                if (retry)
+                    ReturnError("连接服务器失败：" + e.Message);
+                else if (OnError != null)
+                    OnError("连接服务器失败：" + e.Message);
                 return;
             }
             Thread t = new Thread(ReceiveMsg);
@@ -93,17 +99,55 @@ namespace ZenreVik
         }
         private void ReceiveMsg()
         {
+            //消息没有分隔：收到的字节攒到每个 JSON 对象闭合为止
+            List<byte> pending = new List<byte>();
+            int depth = 0;
+            bool inString = false, escaped = false;
             while (true)
             {
                 try
                 {
                     int length = _clientSocket.Receive(_buffer);
-                    string msg = Encoding.UTF8.GetString(_buffer, 0, length);
-                    HandleReceiveMsg(msg);
+                    //对方关闭连接时返回 0
+                    if (length == 0)
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    for (int i = 0; i < length; i++)
+                    {
+                        byte b = _buffer[i];
+                        if (depth == 0 && b != (byte)'{')
+                            continue;
+                        pending.Add(b);
+                        if (inString)
+                        {
+                            if (escaped)
+                                escaped = false;
+                            else if (b == (byte)'\\')
+                                escaped = true;
+                            else if (b == (byte)'"')
+                                inString = false;
+                        }
+                        else if (b == (byte)'"')
+                            inString = true;
+                        else if (b == (byte)'{')
+                            depth++;
+                        else if (b == (byte)'}' && --depth == 0)
+                        {
+                            string msg = Encoding.UTF8.GetString(pending.ToArray());
+                            pending.Clear();
+                            HandleReceiveMsg(msg);
+                        }
+                    }
                 }
                 catch (Exception e)
                 {
-                    _clientSocket.Shutdown(SocketShutdown.Both);
+                    //连接已重置时 Shutdown 会抛出，连接照样关闭
+                    try
+                    {
+                        _clientSocket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     ReturnError("接收消息异常：" + e.Message);
                     return;
                 }
@@ -143,7 +187,7 @@ namespace ZenreVik
             if (_clientSocket == null || !_clientSocket.Connected){
                 InitGateWay();
                 Thread.Sleep(1000);
-                Init();
+                Init(false);
             }
             if (_clientSocket != null && _clientSocket.Connected)
             {
@@ -178,12 +222,21 @@ namespace ZenreVik
         {
             if (OnError != null)
                 OnError(msg);
-            if (!_clientSocket.Connected)
+            //断开时一直重连，直到连上为止（循环，不递归）
+            while (!_clientSocket.Connected)
             {
                 Thread.Sleep(new Random().Next(3, 8) * 1000);
-                InitGateWay();
-                Thread.Sleep(1000);
-                Init();
+                try
+                {
+                    InitGateWay();
+                    Thread.Sleep(1000);
+                    Init(false);
+                }
+                catch (Exception e)
+                {
+                    if (OnError != null)
+                        OnError(e.Message);
+                }
             }
         }
         private string GetLocalIP(string port = "")

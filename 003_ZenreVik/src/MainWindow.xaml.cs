@@ -49,11 +49,12 @@ namespace ZenreVik
             {
                 for (int i = 0; i <= 100; i++)
                 {
+                    int value = i;
                     // The actual update of the UI element must be run on it's owning
                     // dispatcher through an delegate.
                     this.progress.Dispatcher.BeginInvoke(new ThreadStart(() =>
                     {
-                        this.progress.Value = i;
+                        this.progress.Value = value;
                     }));
 
                     // Sleep to allow UI to update and to show updating in a more
@@ -79,11 +80,12 @@ namespace ZenreVik
                     int count = 0;
                     CopyDirectory(exp, path, ref count);
                 }
+                //复制失败时保留更新，下次启动再装
+                DeleteFolder(path + "\\UpdateTemp\\" + version + "\\");
             }
             catch
             {
             }
-            DeleteFolder(path + "\\UpdateTemp\\" + version + "\\");
         }
 
         public void CopyDirectory(string sourceDirPath, string saveDirPath, ref int count)

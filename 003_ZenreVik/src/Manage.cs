@@ -28,19 +28,22 @@ namespace ZenreVik
         public void CheckUpdate(string msg,bool client=false)
         {
            UpdateInfo info = JsonConvert.DeserializeObject<UpdateInfo>(msg);
-            var t = updateList.FirstOrDefault(x => x.AppName == info.AppName);
-            if (t == null)
+            lock (updateList)
             {
-                updateList.Add(info);
-            }
-            else
-            {
-                t.Version = info.Version;
-                t.Test = info.Test;
-                t.MainPath= info.MainPath;
-                t.MessageID = info.MessageID;
-                t.KillProcess = info.KillProcess;
-                t.IsLocal = info.IsLocal;
+                var t = updateList.FirstOrDefault(x => x.AppName == info.AppName);
+                if (t == null)
+                {
+                    updateList.Add(info);
+                }
+                else
+                {
+                    t.Version = info.Version;
+                    t.Test = info.Test;
+                    t.MainPath= info.MainPath;
+                    t.MessageID = info.MessageID;
+                    t.KillProcess = info.KillProcess;
+                    t.IsLocal = info.IsLocal;
+                }
             }
             var resp = Utils.Get(string.Format("{0}/Api/Update/CheckUpdate.aspx?appname={1}&version={2}&test={3}", info.IsLocal==1? Constant.CenterApiLocal:Constant.CenterApi, info.AppName, info.Version, info.Test));
             CheckUpdateResponse obj = JsonConvert.DeserializeObject<CheckUpdateResponse>(resp);
@@ -113,15 +116,16 @@ namespace ZenreVik
                 foreach (string s in info.KillProcess)
                 {
                     Process[] process = System.Diagnostics.Process.GetProcessesByName(s);
-                    if (process.Length > 0)
+                    foreach (Process running in process)
                     {
-                        process[0].CloseMainWindow();
-                        process[0].Kill();
+                        running.CloseMainWindow();
+                        running.Kill();
                     }
                 }
                 Thread.Sleep(1000);
                 int count = 0;
                 bool hasupdate = false;
+                Exception copyError = null;
                 try
                 {
                     Utils.CopyDirectory(p, info.MainPath??"", ref count, ref hasupdate);
@@ -129,6 +133,7 @@ namespace ZenreVik
                 catch(Exception ex)
                 {
                     System.IO.File.AppendAllText("log.txt",ex.ToString());
+                    copyError = ex;
                 }
                 if (!hasupdate)
                 {
@@ -156,6 +161,9 @@ namespace ZenreVik
                         window.Close();
                     }));
                 }
+                // 复制失败：程序照样重新启动，DownLoad 报下载失败，版本不变，下次检查重新下载
+                if (copyError != null)
+                    throw copyError;
                 if(info!=null)
                 {
                     info.Version = resp.Version;
@@ -171,18 +179,28 @@ namespace ZenreVik
             {
                 if (DateTime.Now.Hour == 1)
                 {
-                    var list = updateList.Where(x => x.AppName == "Renbetor_Server");
+                    List<UpdateInfo> list;
+                    lock (updateList)
+                        list = updateList.Where(x => x.AppName == "Renbetor_Server").ToList();
                     foreach (var info in list)
                     {
-                        var resp = Utils.Get(string.Format("{0}/Api/Update/CheckUpdate.aspx?appname={1}&version={2}&test={3}", info.IsLocal == 1 ? Constant.CenterApiLocal : Constant.CenterApi, info.AppName, info.Version, info.Test));
-                        CheckUpdateResponse obj = JsonConvert.DeserializeObject<CheckUpdateResponse>(resp);
-                        if (obj.Update == 1)
+                        //一次检查出错不结束任务，下个小时再查
+                        try
                         {
-                            DownLoad(obj, info);
+                            var resp = Utils.Get(string.Format("{0}/Api/Update/CheckUpdate.aspx?appname={1}&version={2}&test={3}", info.IsLocal == 1 ? Constant.CenterApiLocal : Constant.CenterApi, info.AppName, info.Version, info.Test));
+                            CheckUpdateResponse obj = JsonConvert.DeserializeObject<CheckUpdateResponse>(resp);
+                            if (obj.Update == 1)
+                            {
+                                DownLoad(obj, info);
+                            }
+                            else
+                            {
+                                Utils.DeleteFolder(Path.Combine(Constant.MainPath, "UpdateTemp", info.AppName));
+                            }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            Utils.DeleteFolder(Path.Combine(Constant.MainPath, "UpdateTemp", info.AppName));
+                            System.IO.File.AppendAllText("log.txt", ex.ToString());
                         }
                     }
                 }

@@ -49,6 +49,21 @@ namespace Renbetor.Tests
             Assert.True(hasupdate);
             Assert.False(Directory.Exists(folder + "\\ZenreVik"));
             Assert.False(Directory.Exists(staged));
+
+            // ZenreVik.exe <version> applies it the same way; a copy that fails keeps it for the next start.
+            var window = (ZenreVik.MainWindow)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ZenreVik.MainWindow));
+            typeof(ZenreVik.MainWindow).GetField("path", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(window, folder);
+            var apply = typeof(ZenreVik.MainWindow).GetMethod("Init", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Directory.CreateDirectory(folder + "\\UpdateTemp\\13\\ex");
+            Directory.CreateDirectory(folder + "\\UpdateTemp\\13\\"); // what Init deletes, as named off Windows
+            File.WriteAllText(folder + "\\UpdateTemp\\13\\ex" + "/Renbetor_Main.dll", "newer");
+            Directory.CreateDirectory(folder + "\\Renbetor_Main.dll");
+            apply.Invoke(window, new object[] { "13" });
+            Assert.True(Directory.Exists(folder + "\\UpdateTemp\\13\\"));
+            Directory.Delete(folder + "\\Renbetor_Main.dll");
+            apply.Invoke(window, new object[] { "13" });
+            Assert.Equal("newer", File.ReadAllText(folder + "\\Renbetor_Main.dll"));
+            Assert.False(Directory.Exists(folder + "\\UpdateTemp\\13\\"));
         }
 
         [Fact]
@@ -135,6 +150,30 @@ namespace Renbetor.Tests
         }
 
         [Fact]
+        public void The_service_socket_cuts_messages_from_the_stream_and_reconnects_after_a_close()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var socket = new ZenreVik.Kehu51Socket(ZenreVik.Kehu51SocketDevice.Update);
+            typeof(ZenreVik.Kehu51Socket).GetField("_socketIP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(socket, "127.0.0.1");
+            typeof(ZenreVik.Kehu51Socket).GetField("_socketPort", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(socket, ((IPEndPoint)listener.LocalEndpoint).Port);
+            BlockingCollection<string> received = new BlockingCollection<string>();
+            socket.OnReceiveMsg += msg => received.Add(msg.msg);
+            socket.Conn();
+            using (Socket peer = listener.AcceptSocket())
+            {
+                peer.Send(Encoding.UTF8.GetBytes("{\"msgtype\":\"9000\",\"msg\":\"{\\\"a\\\":1}\"}{\"msgtype\":\"9000\",\"msg\":\"" + new string('x', 2000) + "\"}"));
+                Assert.Equal("{\"a\":1}", TestSetup.Take(received));
+                Assert.Equal(2000, TestSetup.Take(received).Length);
+                peer.Shutdown(SocketShutdown.Both);
+            }
+            var again = listener.AcceptSocketAsync();
+            Assert.True(again.Wait(15000));
+            again.Result.Dispose();
+            listener.Stop();
+        }
+
+        [Fact]
         public void The_service_answers_no_update_with_13081_only()
         {
             CheckUpdate("Assistant", "13081");
@@ -146,6 +185,12 @@ namespace Renbetor.Tests
             string install = service.Value.Item3;
             string started = Path.Combine(install, "started");
             TestSetup.MakeExecutable(install + "\\BTDriver.exe", "touch '" + started + "'");
+            // A copy that fails (a folder stands where a file goes) starts the program again and is reported as an error.
+            Directory.CreateDirectory(install + "\\BTDriver.dll");
+            CheckUpdate("BTDriver", "13099", "13102", "13081");
+            Assert.True(File.Exists(started));
+            File.Delete(started);
+            Directory.Delete(install + "\\BTDriver.dll");
             CheckUpdate("BTDriver", "13099", "13101", "13081");
             Assert.Equal("driver v2", File.ReadAllText(install + "\\BTDriver.dll"));
             Assert.True(File.Exists(started));
