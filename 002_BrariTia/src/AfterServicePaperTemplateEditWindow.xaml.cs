@@ -255,7 +255,8 @@ namespace BrariTia
             WordProcessHelper.FileTemplateParamInfo templateParam = new WordProcessHelper.FileTemplateParamInfo()
             {
                 printModel = printModel,
-                customParamList = imageList.Select(m => new WordProcessHelper.PrintModelRequestFieldInfo()
+                // 编辑模板时保留已保存的自定义参数
+                customParamList = openParam.openScene == OpenScene.EditTemplate ? afterServicePaperTemplateInfo.templateParam.customParamList : imageList.Select(m => new WordProcessHelper.PrintModelRequestFieldInfo()
                 {
                     FieldText = m
                 }).ToList()
@@ -1045,6 +1046,26 @@ namespace BrariTia
                     isLock = false;
                 }
             }
+            //编辑器已被关闭：文档已存盘，直接保存
+            else
+            {
+                ShowLoading();
+                var indexID = await SaveEdit();
+                if (indexID != null && indexID.ToString() != "")
+                {
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        callbackManager.ShowSuccessInfo("", 3000);
+                        RefreshParent();
+                        Close();
+                    });
+                }
+                else
+                {
+                    HideLoading();
+                    isLock = false;
+                }
+            }
         }
 
         /// <summary>
@@ -1738,6 +1759,7 @@ namespace BrariTia
                         if (!await DownLoadServerFile_Template(""))
                         {
                             HideLoading();
+                            return;
                         }
                     }
                 }
@@ -1746,6 +1768,7 @@ namespace BrariTia
                     if (!await DownLoadServerFile_Template(""))
                     {
                         HideLoading();
+                        return;
                     }
                 }
             }
@@ -1776,6 +1799,7 @@ namespace BrariTia
                         if (!await DownLoadServerFile_Template(md5))
                         {
                             HideLoading();
+                            return;
                         }
                     }
                 }
@@ -1784,6 +1808,7 @@ namespace BrariTia
                     if (!await DownLoadServerFile_Template(md5))
                     {
                         HideLoading();
+                        return;
                     }
                 }
             }
@@ -1898,7 +1923,8 @@ namespace BrariTia
             Dispatcher.Invoke(() =>
             {
                 editProcess!.Start();
-                while (editWindowHwnd == IntPtr.Zero)
+                // 编辑器交给已有实例或未开窗口就退出时不再等待
+                while (editWindowHwnd == IntPtr.Zero && !editProcess.HasExited)
                 {
                     Thread.Sleep(100);
                     editWindowHwnd = editProcess.MainWindowHandle;
@@ -1925,7 +1951,8 @@ namespace BrariTia
             else
             {
                 var ext = Path.GetExtension(tempFilePath).ToLower();
-                if (ext == ".doc" || ext == ".docx")
+                // 外部编辑器已退出时没有 wordDoc
+                if ((ext == ".doc" || ext == ".docx") && wordDoc != null)
                 {
                     wordDoc.Save();
                     wordDoc.Close();
@@ -2004,6 +2031,7 @@ namespace BrariTia
                 var ex = t.Exception!.Flatten().InnerException!;
                 Utils.WriteLog(ex.ToString());
                 init = false;
+                HideLoading();
                 this.Dispatcher.Invoke(() =>
                 {
                     callbackManager.ShowErrorInfo(ex.Message, 3000);

@@ -93,9 +93,8 @@ namespace BrariTia
         }
 
         /// <summary>
-        /// Pushes the window back so its right side does not pass the working area. The test uses
-        /// the width of the working area and not its right coordinate, so it assumes the area
-        /// starts at x = 0. With a 1920-wide area and a 902-wide window, Left is capped at 1018.
+        /// Pushes the window back so its right side does not pass the right edge of its screen's
+        /// working area. With an area from 0 to 1920 and a 902-wide window, Left is capped at 1018.
         /// </summary>
         protected override void OnLocationChanged(EventArgs e)
         {
@@ -106,9 +105,9 @@ namespace BrariTia
             if (!hide && !StateChange)
             {
                 var rect = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle).WorkingArea;
-                if (Left + Width > rect.Width)
+                if (Left + Width > rect.Right)
                 {
-                    Left = rect.Width - Width;
+                    Left = rect.Right - Width;
                 }
             }
         }

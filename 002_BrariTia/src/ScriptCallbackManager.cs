@@ -98,7 +98,7 @@ namespace BrariTia
             string fileExtension = System.IO.Path.GetExtension(fileName).Trim('.').ToLower();
 
             int count = 0;
-            using (System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
             {
                 if (fileExtension == "xls")
                 {

@@ -55,11 +55,17 @@ namespace Renbetor.Tests
                 blank.CreateCell(1).SetCellValue("");
                 var last = sheet.CreateRow(3);
                 last.CreateCell(0).SetCellValue("李四");
+                // A row of formulas keeps their results.
+                var formulas = sheet.CreateRow(4);
+                formulas.CreateCell(0).SetCellFormula("\"王\"&\"五\"");
+                formulas.CreateCell(1).SetCellFormula("1+2");
+                w.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
             });
             DataTable dt = NPOIHelper.ReadExcelAsTableNPOI(good, 0, false, out string error);
             Assert.Equal("", error);
             Assert.Equal(new[] { "姓名", "手机" }, dt.Columns.Cast<DataColumn>().Take(2).Select(c => c.ColumnName));
-            Assert.Equal(new[] { "张三", "李四" }, dt.Rows.Cast<DataRow>().Select(r => r["姓名"].ToString()));
+            Assert.Equal(new[] { "张三", "李四", "王五" }, dt.Rows.Cast<DataRow>().Select(r => r["姓名"].ToString()));
+            Assert.Equal("3", dt.Rows[2]["手机"].ToString());
 
             string gap = NewXlsx(w =>
             {
@@ -124,9 +130,21 @@ namespace Renbetor.Tests
             dt.Columns.Add("name");
             dt.Columns.Add("count", typeof(int));
             dt.Rows.Add("甲", 2);
+            dt.Rows.Add("引\"号\\\n", 3);
             DataTable back = JsonHelpers.JsonToDataTable(JsonHelpers.DataTableToJson_Array(dt));
             Assert.Equal("甲", back.Rows[0]["name"].ToString());
             Assert.Equal("2", back.Rows[0]["count"].ToString());
+            // Quotes and line breaks come back; a backslash comes back as '/'.
+            Assert.Equal("引\"号/\n", back.Rows[1]["name"].ToString());
+            dt.TableName = "t";
+            Assert.Equal("引\"号\\\n", Newtonsoft.Json.Linq.JObject.Parse(JsonHelpers.DataTableToJson(dt))["t"][1]["name"].ToString());
+            Assert.Equal("{\"b\":1}", JsonHelpers.Dynamic.CheckDynamicFieldToJson(JsonHelpers.Dynamic.ToDynamic("{\"a\":{\"b\":1}}"), "a"));
+
+            // Tables to XML text and files, which read back.
+            Assert.StartsWith("<DocumentElement>", XMLHelpers.ConvertDataTableToXML(dt));
+            string xmlFile = Path.Combine(TestSetup.NewFolder("xml"), "t.xml");
+            Assert.True(XMLHelpers.CDataToXmlFile(dt, xmlFile));
+            Assert.Equal("甲", XMLHelpers.CXmlFileToDataTable(xmlFile).Rows[0]["name"].ToString());
         }
 
         [Fact]
@@ -215,7 +233,10 @@ namespace Renbetor.Tests
             Assert.Equal(CallStatus.CallEnd, ended.status);
             Assert.Equal(65, ended.callTime);
 
+            // A call that began the day before keeps its recording path.
+            SQLiteHelper.ExecuteNonQuery("update BlueToothCallRecord set recordPath=@p where pid=@pid", new System.Data.SQLite.SQLiteParameter("@p", "Record/20000101/" + pid + "-over.mp3"), new System.Data.SQLite.SQLiteParameter("@pid", pid));
             BTCallerService.AddRecordFile(pid, "");
+            Assert.Equal("Record/20000101/" + pid + "-over.mp3", SQLiteHelper.ExecuteScalar("select filePath from files where refid=@pid", new System.Data.SQLite.SQLiteParameter("@pid", pid)));
             // A new recording waits three seconds before it is picked up for upload.
             Assert.DoesNotContain(BTCallerService.GetToBeExecFileList(0), f => f.refid == pid);
         }

@@ -29,11 +29,10 @@ namespace BrariTia.Helper
                 {
                     jsonBuilder.Append("\"");
                     jsonBuilder.Append(dt.Columns[j].ColumnName);
-                    jsonBuilder.Append("\":\"");
-                    // Every value is written as a quoted string with no escaping, so quotes or
-                    // backslashes inside a cell yield invalid JSON.
-                    jsonBuilder.Append(dt.Rows[i][j].ToString());
-                    jsonBuilder.Append("\",");
+                    jsonBuilder.Append("\":");
+                    // Every value is written as a quoted, escaped string.
+                    jsonBuilder.Append(JsonConvert.ToString(dt.Rows[i][j].ToString()));
+                    jsonBuilder.Append(",");
                 }
                 // Drops the trailing comma after the last column; with zero columns this removes
                 // the opening brace instead.
@@ -64,9 +63,9 @@ namespace BrariTia.Helper
                 {
                     jsonBuilder.Append("\"");
                     jsonBuilder.Append(dt.Columns[j].ColumnName);
-                    jsonBuilder.Append("\":\"");
-                    jsonBuilder.Append(dt.Rows[i][j].ToString());
-                    jsonBuilder.Append("\",");
+                    jsonBuilder.Append("\":");
+                    jsonBuilder.Append(JsonConvert.ToString(dt.Rows[i][j].ToString()));
+                    jsonBuilder.Append(",");
                 }
                 jsonBuilder.Remove(jsonBuilder.Length - 1, 1);
                 jsonBuilder.Append("},");
@@ -83,9 +82,9 @@ namespace BrariTia.Helper
         #region Json转DataTable
         public static DataTable? JsonToDataTable(string strJson)
         {
-            // Every backslash becomes a forward slash before parsing, which also changes escape
-            // sequences and path values inside the text.
-            strJson = strJson.Replace("\\", "/");
+            // An escaped backslash inside a value becomes a forward slash before parsing; other
+            // escape sequences are kept.
+            strJson = strJson.Replace("\\\\", "/");
             return (DataTable?)JsonConvert.DeserializeObject(strJson, typeof(DataTable));
         }
         public static DataTable? JsonToDataTable2(string strJson)
@@ -269,9 +268,9 @@ namespace BrariTia.Helper
             public static string CheckDynamicFieldToJson(dynamic? dymodel,string fieldname)
             {
                 string result = string.Empty;
-                // Throws if dymodel is null or not a dictionary of string keys; a missing field
-                // yields an empty string.
-                if (((IDictionary<string, dynamic>)dymodel).ContainsKey(fieldname))
+                // Takes a JSON object (from ToDynamic) or another dictionary of string keys; throws
+                // if dymodel is null. A missing field yields an empty string.
+                if (dymodel is IDictionary<string, Newtonsoft.Json.Linq.JToken?> jobject ? jobject.ContainsKey(fieldname) : ((IDictionary<string, dynamic>)dymodel).ContainsKey(fieldname))
                 {
                     dynamic? dyvalue = dymodel[fieldname];
                     if (dyvalue != null)

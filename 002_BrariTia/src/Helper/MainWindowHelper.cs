@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows;
 
 namespace BrariTia.Helper
@@ -30,12 +31,12 @@ namespace BrariTia.Helper
                 string filename = string.Empty;
                 string extention = string.Empty;
                 List<object> fileJson = new List<object>();
-                if (iData.GetDataPresent(System.Windows.Forms.DataFormats.MetafilePict))
+                if (iData.GetDataPresent(System.Windows.Forms.DataFormats.MetafilePict) || iData.GetDataPresent(System.Windows.Forms.DataFormats.Bitmap))
                 {
-                    // extention is still empty here, so the URI has no MIME type:
-                    // "data:;base64,...".
+                    // ImageToBase64 encodes as JPEG.
                     strBase64 = ImageToBase64(System.Windows.Forms.Clipboard.GetImage());
-                    filename = Guid.NewGuid().ToString("N")+".png";
+                    extention = ".jpg";
+                    filename = Guid.NewGuid().ToString("N")+".jpg";
                     fileJson.Add(new
                     {
                         name = "data:" + GetJsFileType(extention) + ";base64," + strBase64,
@@ -51,18 +52,27 @@ namespace BrariTia.Helper
                         {
                             var path = item;
                             // 1024 * 1024 * 30 = 31,457,280 bytes. Missing or larger files go
-                            // through Image.FromFile and are re-encoded. A non-image there throws,
-                            // and the outer catch ends the whole paste.
-                            if (File.Exists(path) && new FileInfo(path).Length <= 1024 * 1024 * 30)
+                            // through Image.FromFile and are re-encoded as JPEG. A non-image there
+                            // throws, and only that item is left out.
+                            try
                             {
-                                strBase64 = FileToBase64String(path);
-                                filename = Path.GetFileName(path);
-                                extention = Path.GetExtension(path);
+                                if (File.Exists(path) && new FileInfo(path).Length <= 1024 * 1024 * 30)
+                                {
+                                    strBase64 = FileToBase64String(path);
+                                    filename = Path.GetFileName(path);
+                                    extention = Path.GetExtension(path);
+                                }
+                                else
+                                {
+                                    using (Image image = Image.FromFile(item))
+                                        strBase64 = ImageToBase64(image);
+                                    extention = ".jpg";
+                                    filename = Guid.NewGuid().ToString("N") + ".jpg";
+                                }
                             }
-                            else
+                            catch (Exception)
                             {
-                                strBase64 = ImageToBase64(Image.FromFile(item));
-                                filename = Guid.NewGuid().ToString("N") + ".png";
+                                continue;
                             }
                 
                             fileJson.Add(new
@@ -82,11 +92,9 @@ namespace BrariTia.Helper
                     if (fileName.IndexOfAny(invalidPathChars) < 0 && File.Exists(fileName) && new FileInfo(fileName).Length <= 1024 * 1024 * 30)
                     {
                         Path.GetFileNameWithoutExtension(fileName);
-                        // With no dot, LastIndexOf gives -1 and Substring throws, which ends the
-                        // paste in the outer catch.
-                        string extension = fileName.Substring(fileName.LastIndexOf("."));
-                        // The extension is matched as a substring of this list.
-                        if (".png|.jpg|.jpeg".Contains(extension.ToLower()))
+                        string extension = Path.GetExtension(fileName);
+                        // The extension must be one of this list.
+                        if (".png|.jpg|.jpeg".Split('|').Contains(extension.ToLower()))
                         {
                             strBase64 = FileToBase64String(fileName);
                             filename = Path.GetFileName(fileName);
@@ -140,7 +148,7 @@ namespace BrariTia.Helper
         /// </summary>
         private string FileToBase64String(string filePath)
         {
-            FileStream fileStream = new FileStream(filePath, FileMode.Open);
+            FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             string strbaser64 = "";
             try
             {

@@ -218,7 +218,7 @@ namespace BrariTia.Helper
             // newer XML format.
             string fileType = Path.GetExtension(fileName).Trim('.').ToLower(); //获取文件扩展名（不含小数点），并统一为小写;
             errormsg = string.Empty;
-            FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+            FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             try
             {      
                 ISheet sheet;
@@ -299,7 +299,8 @@ namespace BrariTia.Helper
         {
             if (cell == null)
                 return string.Empty;
-            switch (cell.CellType)
+            // A formula cell is read by the type of its cached result.
+            switch (cell.CellType == CellType.Formula ? cell.CachedFormulaResultType : cell.CellType)
             {
                 case CellType.Blank:
                     return string.Empty;
@@ -308,7 +309,7 @@ namespace BrariTia.Helper
                 case CellType.Error:
                     return cell.ErrorCellValue.ToString();
                 case CellType.Formula:
-                    // Formula cells always yield an empty string; cached results are not read.
+                    // Not reached: a cached result is never itself a formula.
                     return "";
                 case CellType.Numeric:
                     if (DateUtil.IsCellDateFormatted(cell))

@@ -128,10 +128,10 @@ namespace BrariTia.Helper
 
             if (noticeWindow!=null)
             {
-                // The JSON is embedded in single quotes, so no field may contain an apostrophe.
+                // The JSON text is passed as a quoted, escaped script string.
                 // Notices also come from background tasks (the Bluetooth check), so the script runs
                 // on the window's thread.
-                string js = "window.windowNoticeComp.SendData('" + JsonConvert.SerializeObject(noticeDTO) + "')";
+                string js = "window.windowNoticeComp.SendData(" + JsonConvert.SerializeObject(JsonConvert.SerializeObject(noticeDTO)) + ")";
                 noticeWindow.Dispatcher.BeginInvoke(new System.Action(() => noticeWindow.execJs(js)));
             }
                

@@ -65,12 +65,14 @@ namespace BrariTia.Helper
                 if (!IsRun())
                 {
                     //启动效果手机网关
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                    using (System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                     {
                         FileName = workPhonePath,
                         WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
                         CreateNoWindow = true
-                    });
+                    }))
+                    {
+                    }
                     isNeedCache = true;
                 }
             }
@@ -100,6 +102,8 @@ namespace BrariTia.Helper
                     break;
                 }
             }
+            foreach (System.Diagnostics.Process process in allProcesses)
+                process.Dispose();
             return flag;
         }
 
@@ -203,13 +207,13 @@ namespace BrariTia.Helper
                         System.Threading.Thread.Sleep(1000);
                         lock (noSendMsgLock)
                         {
-                            // i++ and i-- cancel, so i stays 0 and each pass resends the head,
-                            // then removes it, until the list is empty. The lock is reentrant, so
-                            // the nested SendMsg can take it again on this thread.
-                            for (int i = 0; i < noSendMsgList.Count; i++, i--)
+                            // Each queued message is taken off the queue and sent again once; one
+                            // that SendMsg queues anew waits for the next connect. The lock is
+                            // reentrant, so the nested SendMsg can take it again on this thread.
+                            foreach (SocketNoSendMsgInfo item in noSendMsgList.ToArray())
                             {
-                                SendMsg(noSendMsgList[i].gateWayMsgTypeEnum, noSendMsgList[i].msg);
-                                noSendMsgList.Remove(noSendMsgList[i]);
+                                noSendMsgList.Remove(item);
+                                SendMsg(item.gateWayMsgTypeEnum, item.msg);
                             }
                         }
                     }

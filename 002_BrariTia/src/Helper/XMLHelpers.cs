@@ -214,9 +214,9 @@ namespace BrariTia.Helper
                 {
                     ms = new MemoryStream();
                     //装载到XmlTextWriter中  
-                    xmlt = new XmlTextWriter(ms, System.Text.Encoding.Unicode);
-                    // The table is written to memory as UTF-16, read back, decoded with that same
-                    // encoding and then rewritten as text.
+                    xmlt = new XmlTextWriter(ms, new UnicodeEncoding(false, false));
+                    // The table is written to memory as UTF-16 with no byte order mark, read back,
+                    // decoded with that same encoding and then rewritten as text.
                     dt.WriteXml(xmlt);
                     // Length is read only after WriteXml, and the int cast assumes the XML is
                     // under 2 GB.
@@ -327,8 +327,8 @@ namespace BrariTia.Helper
             try
             {
                 MemoryStream stream = new MemoryStream();
-                // The bytes are written as UTF-8 and decoded as UTF-8 below.
-                writer = new XmlTextWriter(stream, Encoding.UTF8);
+                // The bytes are written as UTF-8 with no byte order mark and decoded as UTF-8 below.
+                writer = new XmlTextWriter(stream, new UTF8Encoding(false));
                 xmlDS.WriteXml(writer);
 
                 int count = (int)stream.Length;

@@ -1373,17 +1373,21 @@ namespace BrariTia.Manage
                 {
                     var resultInfo = JsonConvert.DeserializeObject<ImportReturnInfo>(JsonConvert.SerializeObject(responseInfo.data));
                     pubWindow.importInfo.importCustomersInfo.CusUserList = resultInfo.CusUserList;
-                    foreach (int key in resultInfo.dic.Keys)
+                    // The import tasks share dic.
+                    lock (importLock)
                     {
-                        if (resultInfo.dic[key] != null)
+                        foreach (int key in resultInfo.dic.Keys)
                         {
-                            if (dic.ContainsKey(key))
+                            if (resultInfo.dic[key] != null)
                             {
-                                dic[key].AddRange(resultInfo.dic[key]);
-                            }
-                            else
-                            {
-                                dic.Add(key, resultInfo.dic[key]);
+                                if (dic.ContainsKey(key))
+                                {
+                                    dic[key].AddRange(resultInfo.dic[key]);
+                                }
+                                else
+                                {
+                                    dic.Add(key, resultInfo.dic[key]);
+                                }
                             }
                         }
                     }
@@ -1437,7 +1441,7 @@ namespace BrariTia.Manage
             string logfilename = string.Empty;
             string filetype = Path.GetExtension(pubWindow.importInfo.model.FileName).Trim('.').ToLower();
             IWorkbook workbook;
-            using (FileStream fs = new FileStream(pubWindow.importInfo.model.FileName, FileMode.Open))
+            using (FileStream fs = new FileStream(pubWindow.importInfo.model.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 IWorkbook originalWorkbook;
                 if (filetype == "xls")

@@ -75,7 +75,7 @@ namespace BrariTia.Services
             // strftime gives the times one fixed text form for DateTime.Parse. A null column
             // becomes an empty string, Parse throws, and the error is logged while model stays
             // null.
-            SQLiteDataReader reader = SQLiteHelper.ExcuteReader(@"select pid,followid,status,tel,recordPath,callOutMode,callInfo,callTime
+            using SQLiteDataReader reader = SQLiteHelper.ExcuteReader(@"select pid,followid,status,tel,recordPath,callOutMode,callInfo,callTime
                         ,strftime('%Y-%m-%d %H:%M:%S',createtime) createtime
                         ,strftime('%Y-%m-%d %H:%M:%S',callStartTime) callStartTime
                         ,strftime('%Y-%m-%d %H:%M:%S',callConnTime) callConnTime
@@ -205,11 +205,11 @@ namespace BrariTia.Services
         {
 
             // INSERT ... SELECT adds a file row only when a call record with this pid exists;
-            // otherwise nothing is inserted. The path is rebuilt from today's date, so it matches
-            // the path stored at call insert only when both run on the same day. uploadtime starts
+            // otherwise nothing is inserted. The path is the one stored with the call at insert, even
+            // when the recording ends after midnight. uploadtime starts
             // at 1900-1-1 so the 5-minute retry checks pass at once, and uploadstatus starts at 0.
             SQLiteHelper.ExecuteNonQuery($@"insert into files(fileType,refid,fileName,filePath,createtime,uploadtime,uploadFilePath,uploadstatus,uploadmsg)
-                            select {Convert.ToInt32(FileTypeEnum.CallRecord)},pid,'{pid}-over.mp3','Record/{DateTime.Now.ToString("yyyyMMdd")}/{pid}-over.mp3',@createtime,@uploadtime,@uploadFilePath,0,@uploadmsg FROM BlueToothCallRecord where pid=@pid",
+                            select {Convert.ToInt32(FileTypeEnum.CallRecord)},pid,'{pid}-over.mp3',recordPath,@createtime,@uploadtime,@uploadFilePath,0,@uploadmsg FROM BlueToothCallRecord where pid=@pid",
                           new List<SQLiteParameter>() {
                                     new SQLiteParameter("@pid", pid) ,
                                     new SQLiteParameter("@createtime", DateTime.Now),
@@ -235,7 +235,7 @@ namespace BrariTia.Services
         public static Files GetFileModel(int fileid)
         {
             Files model = new Files();
-            SQLiteDataReader reader = SQLiteHelper.ExcuteReader($@"select * from Files WHERE fileid={fileid}", null);
+            using SQLiteDataReader reader = SQLiteHelper.ExcuteReader($@"select * from Files WHERE fileid={fileid}", null);
             // Returns null when no row matches. If several rows match, the last one read wins.
             if (reader != null && reader.HasRows)
             {
@@ -283,7 +283,7 @@ namespace BrariTia.Services
                 cmdText += $@" limit {topCount}";
             }
 
-            SQLiteDataReader reader = SQLiteHelper.ExcuteReader(cmdText, null);
+            using SQLiteDataReader reader = SQLiteHelper.ExcuteReader(cmdText, null);
             if (reader != null && reader.HasRows)
             {
                 while (reader.Read())
@@ -371,7 +371,7 @@ namespace BrariTia.Services
                 cmdText = cmdText.Replace("(1=1)", $@"A.pid={pid}");
             }
 
-            SQLiteDataReader reader = SQLiteHelper.ExcuteReader(cmdText, null);
+            using SQLiteDataReader reader = SQLiteHelper.ExcuteReader(cmdText, null);
             if (reader != null && reader.HasRows)
             {
                 while (reader.Read())

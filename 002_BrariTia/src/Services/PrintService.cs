@@ -61,7 +61,7 @@ namespace BrariTia.Services
             // returns rows 21 to 30 in PrintListID order.
             sql += string.Format(" order by PrintListID asc limit {0} offset {1}", pageSize, (pageSize * (pageIndex - 1)));
 
-            var reader = SQLiteHelper.ExcuteReader(sql);
+            using var reader = SQLiteHelper.ExcuteReader(sql);
             // When the query has no rows, the list comes back empty rather than null.
             if (reader != null && reader.HasRows)
             {
@@ -83,7 +83,7 @@ namespace BrariTia.Services
             var res = new List<PrintInfo>();
 
             string sql = string.Format(@"select * from PrintList where CompanyID={0} and UserID={1} order by PrintListID asc", companyID, userID);
-            var reader = SQLiteHelper.ExcuteReader(sql);
+            using var reader = SQLiteHelper.ExcuteReader(sql);
             if (reader != null && reader.HasRows)
             {
                 while (reader.Read())
@@ -117,7 +117,7 @@ namespace BrariTia.Services
             successCount = 0;
             pauseCount = 0;
             string sql = string.Format(@"select PrintStatus, count(1) PrintStatusCount from PrintList where CompanyID={0} and UserID={1} group by PrintStatus", companyID, userID);
-            var reader = SQLiteHelper.ExcuteReader(sql);
+            using var reader = SQLiteHelper.ExcuteReader(sql);
             if (reader != null && reader.HasRows)
             {
                 while (reader.Read())

@@ -58,32 +58,43 @@ namespace BrariTia.SubWin.Upload
             // Dispatcher.
             Task.Run(() =>
             {
-                string dlUrl = $"{Constant.Web2Url}/Api/NewClient/NetDisk/AddFolder.aspx?uids={Base.ShowWindow.MainWindow.userIdSec}";
+                // A failed request or an empty reply is shown; the dialog stays open.
+                try
+                {
+                    string dlUrl = $"{Constant.Web2Url}/Api/NewClient/NetDisk/AddFolder.aspx?uids={Base.ShowWindow.MainWindow.userIdSec}";
 
-                Dictionary<string, string> paramObj = new Dictionary<string, string>();
-                paramObj.Add("folderID", ParentFolderID.ToString());
-                paramObj.Add("viewType", viewType.ToString());
-                paramObj.Add("fName", fName);
+                    Dictionary<string, string> paramObj = new Dictionary<string, string>();
+                    paramObj.Add("folderID", ParentFolderID.ToString());
+                    paramObj.Add("viewType", viewType.ToString());
+                    paramObj.Add("fName", fName);
 
-                // The server replies with st plus errormsg. Only a successful reply closes the
-                // dialog.
-                ResponseUrlInfo resp = JsonConvert.DeserializeObject<ResponseUrlInfo>(Utils.Post(dlUrl, paramObj));
-                if(!resp.st)
+                    // The server replies with st plus errormsg. Only a successful reply closes the
+                    // dialog.
+                    ResponseUrlInfo resp = JsonConvert.DeserializeObject<ResponseUrlInfo>(Utils.Post(dlUrl, paramObj));
+                    if(!resp.st)
+                    {
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            Base.ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(resp.errormsg, 3000);
+                        });
+                        return;
+                    }
+
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        Base.ShowWindow.MainWindow.scriptCallbackManager.ShowSuccessInfo("保存成功", 3000);
+                        // DialogResult can only be set when the window was opened with ShowDialog.
+                        this.DialogResult = true;
+                        base.Close();
+                    });
+                }
+                catch (Exception ex)
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        Base.ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(resp.errormsg, 3000);
+                        Base.ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(ex.Message, 3000);
                     });
-                    return;
                 }
-
-                this.Dispatcher.Invoke(() =>
-                {
-                    Base.ShowWindow.MainWindow.scriptCallbackManager.ShowSuccessInfo("保存成功", 3000);
-                    // DialogResult can only be set when the window was opened with ShowDialog.
-                    this.DialogResult = true;
-                    base.Close();
-                });
             });
         }
     }

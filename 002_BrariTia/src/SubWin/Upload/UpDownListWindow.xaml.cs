@@ -137,9 +137,9 @@ namespace BrariTia.SubWin.Upload
 
                 if (item.fileStatus == FileStatus.Pause)
                 {
-                    // The percent is rounded up, so 1 byte of 1000 shows as 1 rather than 0. A
-                    // paused record with fileSize 0 would throw DivideByZeroException here.
-                    decimal ci = Math.Ceiling((decimal)item.exSize * 100 / (decimal)item.fileSize);
+                    // The percent is rounded up, so 1 byte of 1000 shows as 1 rather than 0. An
+                    // empty file shows 0.
+                    decimal ci = item.fileSize == 0 ? 0 : Math.Ceiling((decimal)item.exSize * 100 / (decimal)item.fileSize);
                     model.Percent = ci;
                     model.ExSize = Utils.FormatBytesStr(item.exSize);
                     model.ExSizeLong = item.exSize;

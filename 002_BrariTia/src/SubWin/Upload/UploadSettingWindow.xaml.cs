@@ -44,72 +44,80 @@ namespace BrariTia.SubWin.Upload
 
         private async void GetData()
         {
-            await Task.Run(() =>
+            // A failed request or an empty reply is shown, not left to end the program.
+            try
             {
-                object obj = new
+                await Task.Run(() =>
                 {
-                    
-                };
-                string url = Constant.Web2Url + "/Api/NewClient/NetDisk/Ajax.aspx?uids=" + ShowWindow.MainWindow.userIdSec + "&action=GetUploadSetting";
-
-                ResponseUrlInfo info = JsonConvert.DeserializeObject<ResponseUrlInfo>(Utils.Post(url, JsonConvert.SerializeObject(obj), true));
-                if (info.st)
-                {
-                    // info.data is serialized and parsed again to get a JObject, whatever type it
-                    // was deserialized as.
-                    JObject jobj = JsonConvert.DeserializeObject<JObject>(JsonConvert.SerializeObject(info.data));
-                    List = JsonConvert.DeserializeObject<List<ClientInfo>>(JsonConvert.SerializeObject(jobj["list"]));
-
-                    config = ConfigHelper.GetConfig();
-                    string selectKey = string.Empty;
-                    // A locally saved choice takes precedence over the server's setting; the
-                    // server key is used only when nothing is saved locally.
-                    if (config.UpLoadConfig.SelectUploadTargetInfo != null)
+                    object obj = new
                     {
-                        selectKey = config.UpLoadConfig.SelectUploadTargetInfo.key;
+                        
+                    };
+                    string url = Constant.Web2Url + "/Api/NewClient/NetDisk/Ajax.aspx?uids=" + ShowWindow.MainWindow.userIdSec + "&action=GetUploadSetting";
+
+                    ResponseUrlInfo info = JsonConvert.DeserializeObject<ResponseUrlInfo>(Utils.Post(url, JsonConvert.SerializeObject(obj), true));
+                    if (info.st)
+                    {
+                        // info.data is serialized and parsed again to get a JObject, whatever type it
+                        // was deserialized as.
+                        JObject jobj = JsonConvert.DeserializeObject<JObject>(JsonConvert.SerializeObject(info.data));
+                        List = JsonConvert.DeserializeObject<List<ClientInfo>>(JsonConvert.SerializeObject(jobj["list"]));
+
+                        config = ConfigHelper.GetConfig();
+                        string selectKey = string.Empty;
+                        // A locally saved choice takes precedence over the server's setting; the
+                        // server key is used only when nothing is saved locally.
+                        if (config.UpLoadConfig.SelectUploadTargetInfo != null)
+                        {
+                            selectKey = config.UpLoadConfig.SelectUploadTargetInfo.key;
+                        }
+                        else
+                        {
+                            selectKey = jobj["setting"]["key"].ToString();
+                        }
+
+                        foreach (var item in List)
+                        {
+                            // The radio buttons are created through the Dispatcher because this loop
+                            // runs inside Task.Run, and WPF elements must be built on the UI thread.
+                            Dispatcher.Invoke(new Action(() =>
+                            {
+                                RadioButton radioButton = new RadioButton();
+                                radioButton.GroupName = "Setting";
+                                radioButton.Content = item.name;
+                                // The Tag holds the key as a string, and RadioButton_Checked matches
+                                // it against List to find the chosen item.
+                                radioButton.Tag = item.key.ToString();
+                                radioButton.HorizontalAlignment = HorizontalAlignment.Left;
+                                radioButton.Margin = new Thickness(0, 7, 0, 7);
+                                radioButton.Cursor = Cursors.Hand;
+                                // IsChecked is set before the Checked handler is attached, so the
+                                // initial selection never raises RadioButton_Checked; SelectItem is
+                                // therefore assigned directly below.
+                                radioButton.IsChecked = (item.key == selectKey);
+                                radioButton.Checked += RadioButton_Checked;
+                                this.ContentPanel.Children.Add(radioButton);
+
+                                if (item.key == selectKey)
+                                {
+                                    SelectItem = item;
+                                }
+                            }));
+                        }
                     }
                     else
                     {
-                        selectKey = jobj["setting"]["key"].ToString();
-                    }
-
-                    foreach (var item in List)
-                    {
-                        // The radio buttons are created through the Dispatcher because this loop
-                        // runs inside Task.Run, and WPF elements must be built on the UI thread.
                         Dispatcher.Invoke(new Action(() =>
-                        {
-                            RadioButton radioButton = new RadioButton();
-                            radioButton.GroupName = "Setting";
-                            radioButton.Content = item.name;
-                            // The Tag holds the key as a string, and RadioButton_Checked matches
-                            // it against List to find the chosen item.
-                            radioButton.Tag = item.key.ToString();
-                            radioButton.HorizontalAlignment = HorizontalAlignment.Left;
-                            radioButton.Margin = new Thickness(0, 7, 0, 7);
-                            radioButton.Cursor = Cursors.Hand;
-                            // IsChecked is set before the Checked handler is attached, so the
-                            // initial selection never raises RadioButton_Checked; SelectItem is
-                            // therefore assigned directly below.
-                            radioButton.IsChecked = (item.key == selectKey);
-                            radioButton.Checked += RadioButton_Checked;
-                            this.ContentPanel.Children.Add(radioButton);
-
-                            if (item.key == selectKey)
-                            {
-                                SelectItem = item;
-                            }
+                        {                        
+                            ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(info.errormsg, 3000);
                         }));
                     }
-                }
-                else
-                {
-                    Dispatcher.Invoke(new Action(() =>
-                    {                        
-                        ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(info.errormsg, 3000);
-                    }));
-                }
-            });
+                });
+            }
+            catch (Exception ex)
+            {
+                ShowWindow.MainWindow.scriptCallbackManager.ShowErrorInfo(ex.Message, 3000);
+            }
         }
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
         {
