@@ -46,10 +46,10 @@ namespace BrariTia
                 string url = Constant.Web2Url + "/App/Customers/CusImport/ClientUpload.aspx?uids=" + windowObj.userIdSec + "&strType=" + strType;
 
                 byte[] fileBytes = System.IO.File.ReadAllBytes(localFileName);
-                MultipartFormDataContent content = new MultipartFormDataContent();
+                using MultipartFormDataContent content = new MultipartFormDataContent();
                 content.Add(new ByteArrayContent(fileBytes), "file", "temp." + fileExtension);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 string responseText = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
                 client.Dispose();
 

@@ -456,6 +456,15 @@ namespace Renbetor.Tests
         }
 
         [Fact]
+        public void Printing_fetches_the_pages_style_sheets_and_script_files_only()
+        {
+            string origin = TestSetup.StartHttp((request, body) => Encoding.UTF8.GetBytes(request.Url.AbsolutePath));
+            var bridge = (ScriptCallbackManager)RuntimeHelpers.GetUninitializedObject(typeof(ScriptCallbackManager));
+            string page = "<link rel=\"icon\" href=\"/i.ico\"><link rel=\"stylesheet\" href=\"/a.css\"><script>var x = 1;</script><script src=\"/b.js\"></script>";
+            Assert.Equal(new[] { "style--/a.css", "script--/b.js" }, bridge.GetJsContent(page, origin));
+        }
+
+        [Fact]
         public void The_export_sizes_its_columns_by_content_and_keeps_only_multi_row_merges()
         {
             var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
@@ -464,7 +473,7 @@ namespace Renbetor.Tests
             var row = sheet.CreateRow(0);
             row.CreateCell(0).SetCellValue("客户名称");
             row.CreateCell(1).SetCellValue(new string('x', 80));
-            typeof(ExportManage).GetMethod("SetExcelWidthAuto", flags).Invoke(null, new object[] { sheet, 2, true, 0 });
+            typeof(ExportManage).GetMethod("SetExcelWidthAuto", flags).Invoke(null, new object[] { sheet, 1, true, 0 }); // the last column's index, as the export passes
             Assert.Equal(13 * 256, sheet.GetColumnWidth(0));
             Assert.Equal(50 * 256, sheet.GetColumnWidth(1));
 

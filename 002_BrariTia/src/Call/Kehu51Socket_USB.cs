@@ -135,6 +135,7 @@ namespace BrariTia.Call
                     {
                         if ((_client == null || !_client.Connected))
                         {
+                            _client?.Close();
                             _client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                             _client.Connect(new IPEndPoint(IPAddress.Parse("127.0.0.1"), _port_pc));
                             // Set to None so the next heartbeat check always sees a change and

@@ -532,7 +532,7 @@ namespace BrariTia.Helper
         {
             var _now = DateTime.Now;
             return String.Format("{0}/dialout_{1}_{2}_{3}_{4}.mp3",
-                _now.ToString("yyyy/MM/dd"),
+                _now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture),
                 bTMsgCallerDTO.tel,
                 bTMsgCallerDTO.cusid,
                 windowObj.userId,

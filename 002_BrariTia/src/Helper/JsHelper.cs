@@ -18,9 +18,11 @@ namespace BrariTia.Helper
             {
                 string val = match.ToString();
                 string src;
-                //获取css
+                //获取css（只取样式表，图标、预连接等 link 不取）
                 if (val.StartsWith("<link"))
                 {
+                    if (val.IndexOf("stylesheet", System.StringComparison.OrdinalIgnoreCase) < 0)
+                        continue;
                     var hrefRegex = new Regex("href=[\"'](.*?)[\"']", RegexOptions.IgnoreCase);
                     src = hrefRegex.Match(val).Groups[1].Value;
                     if (!src.StartsWith("http"))
@@ -36,6 +38,9 @@ namespace BrariTia.Helper
                 {
                     var hrefRegex = new Regex("src=[\"'](.*?)[\"']", RegexOptions.IgnoreCase);
                     src = hrefRegex.Match(val).Groups[1].Value;
+                    //内联脚本没有 src
+                    if (string.IsNullOrEmpty(src))
+                        continue;
                     if (!src.StartsWith("http"))
                     {
                         src = origin + src;

@@ -60,7 +60,7 @@ namespace BrariTia.Manage
                 {
                     model.ErrorMsg = errormsg;
                     pubWindow.importInfo.IsRunning = false;
-                    EndImport(string.Empty, false, out errormsg, -1);
+                    EndImport(string.Empty, false, out _, -1);
                     return users;
                 }
 
@@ -71,7 +71,7 @@ namespace BrariTia.Manage
                 {
                     model.ErrorMsg = errormsg;
                     pubWindow.importInfo.IsRunning = false;
-                    EndImport(string.Empty, false, out errormsg, -1);
+                    EndImport(string.Empty, false, out _, -1);
                     return users;
                 }
                 pubWindow.importInfo.relationFieldDt = relationFieldDt;
@@ -90,7 +90,7 @@ namespace BrariTia.Manage
                 {
                     model.ErrorMsg = errormsg;
                     pubWindow.importInfo.IsRunning = false;
-                    EndImport(string.Empty, false, out errormsg, -1);
+                    EndImport(string.Empty, false, out _, -1);
                     return users;
                 }
                 excelDataCount = dataDt.Rows.Count;
@@ -117,7 +117,7 @@ namespace BrariTia.Manage
                 Utils.WriteLog(ex.ToString());
                 model.ErrorMsg = errormsg;
                 pubWindow.importInfo.IsRunning = false;
-                EndImport(string.Empty, false, out errormsg, -1);
+                EndImport(string.Empty, false, out _, -1);
             }
 
             return users;
@@ -733,7 +733,7 @@ namespace BrariTia.Manage
                         {
                             try
                             {
-                                if (table.Select("Text='" + tempText + "'").Length == 0)
+                                if (table.Select("Text='" + tempText.Replace("'", "''") + "'").Length == 0)
                                 {
                                     //下拉中没有该选项时自动添加一个选项
                                     if (isedit && dv.Count <= 500)
@@ -785,7 +785,7 @@ namespace BrariTia.Manage
                         {
                             if (!string.IsNullOrEmpty(tempText))
                             {
-                                DataRow[] temprows = table.Select("Text='" + tempText + "'");
+                                DataRow[] temprows = table.Select("Text='" + tempText.Replace("'", "''") + "'");
 
                                 if (temprows.Length > 0)
                                 {
@@ -1752,7 +1752,9 @@ namespace BrariTia.Manage
             {
                 obj[errorMsgField] = obj[errorMsgField]?.ToString() + (string.IsNullOrEmpty(ConType.ToStr(obj[errorMsgField])) ? "" : ",") + "[" + filedText + "→" + excelFieldText + "]" + errorMsg;
             }
-            pubWindow.importInfo.ShowImportList[ConType.ToInt32(obj[primaryOrder])][errorMsgField] = pubWindow.importInfo.ImportList[ConType.ToInt32(obj[primaryOrder])][errorMsgField];
+            //合并到其他客户行的联系人不在列表中，其错误随所在行显示
+            if (pubWindow.importInfo.ImportList.ContainsKey(ConType.ToInt32(obj[primaryOrder])))
+                pubWindow.importInfo.ShowImportList[ConType.ToInt32(obj[primaryOrder])][errorMsgField] = pubWindow.importInfo.ImportList[ConType.ToInt32(obj[primaryOrder])][errorMsgField];
         }
         void GetDataView(out DataView userDv, out string errormsg)
         {

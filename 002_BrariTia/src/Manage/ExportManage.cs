@@ -33,12 +33,13 @@ namespace BrariTia.Manage
         {
             Task.Run(() =>
             {
+                ExportNodeInfo exportNodeInfo = null;
                 try
                 {
                     pubWindow.exportInfo = new ExportInfo();
                     pubWindow.exportInfo.IsRunning = true;
                     string allDataStr = string.Empty;
-                    ExportNodeInfo exportNodeInfo = JsonConvert.DeserializeObject<ExportNodeInfo>(nodeJson);
+                    exportNodeInfo = JsonConvert.DeserializeObject<ExportNodeInfo>(nodeJson);
                     pubWindow.exportInfo.totalCount = exportNodeInfo.ExportListCount;
                     //分页获取数据保存在本地
                     IWorkbook workbook = new XSSFWorkbook();
@@ -265,6 +266,10 @@ namespace BrariTia.Manage
                         allDataStr = GetAllData(exportNodeInfo.NodeID, 0);
                         if (!string.IsNullOrEmpty(pubWindow.exportInfo.ExportError))
                         {
+                            //服务器端更新失败状态
+                            exportNodeInfo.ErrorMsg = pubWindow.exportInfo.ExportError;
+                            exportNodeInfo.ExecuteState = ConType.ToInt32(ExportStatus.Fail);
+                            UpdateExportLog(exportNodeInfo);
                             return;
                         }
                         List<int> idList = allDataStr.Split(',').Select(x => ConType.ToInt32(x)).ToList();
@@ -471,6 +476,15 @@ namespace BrariTia.Manage
                     }
                     else
                     {
+                        //追加最后一组合并
+                        foreach (string sheetName in mergeInfoListTemp.Keys)
+                        {
+                            HandleMerginInfo(mergeInfoList[sheetName], mergeInfoListTemp[sheetName]);
+                            foreach (ExcelMerginInfo rangInfo in mergeInfoList[sheetName])
+                            {
+                                workbook.GetSheet(sheetName).AddMergedRegion(new CellRangeAddress(rangInfo.RowBegin, rangInfo.RowEnd, rangInfo.ColBegin, rangInfo.ColEnd));
+                            }
+                        }
                         //写入汇出并生成E文件
                         string fileUploadPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Export", pubWindow.exportInfo.viewName, ConType.ToStr(exportNodeInfo.CompanyID));
                         if (!Directory.Exists(fileUploadPath))
@@ -486,8 +500,11 @@ namespace BrariTia.Manage
                         exportNodeInfo.ExecuteState = ConType.ToInt32(ExportStatus.Finish);
                     }
                     workbook.Close();
-                    //提示
-                    MessageHelper.ShowSuccessInfo("", 3000);
+                    //提示（只在导出完成时）
+                    if (string.IsNullOrEmpty(pubWindow.exportInfo.ExportError))
+                    {
+                        MessageHelper.ShowSuccessInfo("", 3000);
+                    }
                     //服务器端更新完成状态
                     UpdateExportLog(exportNodeInfo);
                 }
@@ -495,6 +512,19 @@ namespace BrariTia.Manage
                 {
                     pubWindow.exportInfo.ExportError = ex.ToString();
                     Utils.WriteLog(ex.ToString());
+                    //服务器端更新失败状态
+                    if (exportNodeInfo != null)
+                    {
+                        exportNodeInfo.ErrorMsg = ex.Message;
+                        exportNodeInfo.ExecuteState = ConType.ToInt32(ExportStatus.Fail);
+                        try
+                        {
+                            UpdateExportLog(exportNodeInfo);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                 }
                 finally
                 {
@@ -524,7 +554,8 @@ namespace BrariTia.Manage
             ResponseUrlInfo responseResultInfo = JsonConvert.DeserializeObject<ResponseUrlInfo>(responseResultStr);
             if (responseResultInfo.st)
             {
-                MessageHelper.ShowSuccessInfo("", 3000);
+                if (info.ExecuteState == ConType.ToInt32(ExportStatus.Finish))
+                    MessageHelper.ShowSuccessInfo("", 3000);
             }
             else
             {
@@ -594,7 +625,7 @@ namespace BrariTia.Manage
         }
         private static void SetExcelWidthAuto(ISheet sheet, int allColumnIndex, bool isAutoWidth, int columnWidth)
         {
-            for (var i = 0; i < allColumnIndex; i++)
+            for (var i = 0; i <= allColumnIndex; i++)
             {
                 var curWidth = sheet.GetColumnWidth(i) / 256;
                 if (isAutoWidth)
