@@ -70,9 +70,8 @@ namespace BrariTia.Helper
 
                 if (mainWindow.isShowBTStep)
                 {
-                    // The title is placed inside single quotes in the script, so it must not
-                    // contain a quote or backslash.
-                    mainWindow.execJs(ClientEnum.ExecJsWindow.PubWindow, "top.window.topParentVue.setBTStep('" + noticeDTO.title + "')", "CallingModes");
+                    // The title is passed as a quoted, escaped script string.
+                    mainWindow.execJs(ClientEnum.ExecJsWindow.PubWindow, "top.window.topParentVue.setBTStep(" + JsonConvert.SerializeObject(noticeDTO.title) + ")", "CallingModes");
                 }
                 return;
             }
