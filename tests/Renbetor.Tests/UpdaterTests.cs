@@ -171,6 +171,12 @@ namespace Renbetor.Tests
             Assert.True(again.Wait(15000));
             again.Result.Dispose();
             listener.Stop();
+
+            // No gateway listening: a send returns, dropping its message.
+            var lonely = new ZenreVik.Kehu51Socket(ZenreVik.Kehu51SocketDevice.Update);
+            typeof(ZenreVik.Kehu51Socket).GetField("_socketIP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(lonely, "127.0.0.1");
+            typeof(ZenreVik.Kehu51Socket).GetField("_socketPort", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(lonely, ((IPEndPoint)listener.LocalEndpoint).Port);
+            Assert.True(System.Threading.Tasks.Task.Run(() => lonely.SendMsg("13081", "{}", ZenreVik.Kehu51SocketDevice.PcClient)).Wait(10000));
         }
 
         [Fact]
