@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -100,9 +99,7 @@ namespace ZenreVik
         private void ReceiveMsg()
         {
             //消息没有分隔：收到的字节攒到每个 JSON 对象闭合为止
-            List<byte> pending = new List<byte>();
-            int depth = 0;
-            bool inString = false, escaped = false;
+            melmeRex.MessageSplitter splitter = new melmeRex.MessageSplitter();
             while (true)
             {
                 try
@@ -111,32 +108,8 @@ namespace ZenreVik
                     //对方关闭连接时返回 0
                     if (length == 0)
                         throw new SocketException((int)SocketError.ConnectionReset);
-                    for (int i = 0; i < length; i++)
-                    {
-                        byte b = _buffer[i];
-                        if (depth == 0 && b != (byte)'{')
-                            continue;
-                        pending.Add(b);
-                        if (inString)
-                        {
-                            if (escaped)
-                                escaped = false;
-                            else if (b == (byte)'\\')
-                                escaped = true;
-                            else if (b == (byte)'"')
-                                inString = false;
-                        }
-                        else if (b == (byte)'"')
-                            inString = true;
-                        else if (b == (byte)'{')
-                            depth++;
-                        else if (b == (byte)'}' && --depth == 0)
-                        {
-                            string msg = Encoding.UTF8.GetString(pending.ToArray());
-                            pending.Clear();
-                            HandleReceiveMsg(msg);
-                        }
-                    }
+                    foreach (string msg in splitter.Add(_buffer, length))
+                        HandleReceiveMsg(msg);
                 }
                 catch (Exception e)
                 {

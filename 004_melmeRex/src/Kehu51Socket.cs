@@ -1,6 +1,5 @@
 using LitJson;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -147,9 +146,7 @@ namespace melmeRex
             Socket socket = _clientSocket;
             byte[] buffer = _buffer;
             // Messages have no framing: bytes are gathered until each JSON object closes.
-            List<byte> pending = new List<byte>();
-            int depth = 0;
-            bool inString = false, escaped = false;
+            MessageSplitter splitter = new MessageSplitter();
             while (true)
             {
                 bool isError = false;
@@ -160,32 +157,8 @@ namespace melmeRex
                     // Receive returns 0 when the peer closes.
                     if (len == 0)
                         throw new SocketException((int)SocketError.ConnectionReset);
-                    for (int i = 0; i < len; i++)
-                    {
-                        byte b = buffer[i];
-                        if (depth == 0 && b != (byte)'{')
-                            continue;
-                        pending.Add(b);
-                        if (inString)
-                        {
-                            if (escaped)
-                                escaped = false;
-                            else if (b == (byte)'\\')
-                                escaped = true;
-                            else if (b == (byte)'"')
-                                inString = false;
-                        }
-                        else if (b == (byte)'"')
-                            inString = true;
-                        else if (b == (byte)'{')
-                            depth++;
-                        else if (b == (byte)'}' && --depth == 0)
-                        {
-                            string json = Encoding.UTF8.GetString(pending.ToArray());
-                            pending.Clear();
-                            HandleReceiveMsg(json);
-                        }
-                    }
+                    foreach (string json in splitter.Add(buffer, len))
+                        HandleReceiveMsg(json);
                 }
                 catch (Exception ex)
                 {

@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
+using melmeRex;
 
 namespace RenbetorGateway
 {
@@ -130,48 +131,6 @@ namespace RenbetorGateway
                     Thread.Sleep(50);
                 }
             }
-        }
-    }
-
-    /// <summary>
-    /// Cuts a byte stream of back-to-back JSON objects (no framing) into whole objects.
-    /// </summary>
-    public class MessageSplitter
-    {
-        private readonly List<byte> pending = new List<byte>();
-        private int depth;
-        private bool inString;
-        private bool escaped;
-
-        public IEnumerable<string> Add(byte[] data, int count)
-        {
-            List<string> messages = new List<string>();
-            for (int i = 0; i < count; i++)
-            {
-                byte b = data[i];
-                if (depth == 0 && b != (byte)'{')
-                    continue;
-                pending.Add(b);
-                if (inString)
-                {
-                    if (escaped)
-                        escaped = false;
-                    else if (b == (byte)'\\')
-                        escaped = true;
-                    else if (b == (byte)'"')
-                        inString = false;
-                }
-                else if (b == (byte)'"')
-                    inString = true;
-                else if (b == (byte)'{')
-                    depth++;
-                else if (b == (byte)'}' && --depth == 0)
-                {
-                    messages.Add(Encoding.UTF8.GetString(pending.ToArray()));
-                    pending.Clear();
-                }
-            }
-            return messages;
         }
     }
 }
