@@ -1,7 +1,6 @@
 using LitJson;
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -67,20 +66,20 @@ namespace melmeRex
         /// </summary>
         private void InitGateWay()
         {
-            // Despite the name, true means no gateway process was found and one must be started.
-            bool gataWayStarted = true;
+            // True until a running gateway process is found.
+            bool startGateWay = true;
             Process[] proc = Process.GetProcesses();
             foreach (Process process in proc)
             {
                 // Process names carry no ".exe" suffix, and the comparison ignores case.
-                if (process.ProcessName.ToLower() == "renbetor_gateway".ToLower())
+                if (process.ProcessName.ToLower() == "renbetor_gateway")
                 {
-                    gataWayStarted = false;
+                    startGateWay = false;
                     break;
                 }
             }
 
-            if (gataWayStarted)
+            if (startGateWay)
             {
                 ProcessStartInfo psInfo = new ProcessStartInfo();
                 psInfo.UseShellExecute = true;
@@ -330,7 +329,7 @@ namespace melmeRex
             }
             // With the default empty port, only the address is returned, as Init expects for
             // IPAddress.Parse.
-            return string.IsNullOrEmpty(port) ? $"{ip}" : $"{ip}:{port}";
+            return string.IsNullOrEmpty(port) ? ip : $"{ip}:{port}";
         }
     }
 }

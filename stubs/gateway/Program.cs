@@ -120,15 +120,13 @@ namespace RenbetorGateway
             }
 
             /// <summary>
-            /// One write per message, with a pause after it: the clients read each receive as
-            /// exactly one message.
+            /// One write per message, one at a time, so that messages from two senders don't mix.
             /// </summary>
             public void Send(string json)
             {
                 lock (this)
                 {
                     Socket.Send(Encoding.UTF8.GetBytes(json));
-                    Thread.Sleep(50);
                 }
             }
         }
