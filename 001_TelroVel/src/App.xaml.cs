@@ -23,18 +23,18 @@ namespace TelroVel
             try
             {
                 // 0)已启动主程序 退出去
-                Process[] processes0 = Process.GetProcessesByName("TelroVel");
+                Process[] processes = Process.GetProcessesByName("TelroVel");
                 // The count includes this process, so more than one means another instance is
                 // running.
-                if (processes0.Length > 1)
+                if (processes.Length > 1)
                 {
                     MessageBox.Show("已有一个程序实例运行");
                     Environment.Exit(0);
                 }
                 // Unlike MainApp.Main, a running main client stops this instance outright, with no
                 // hand-over or return to login.
-                processes0 = Process.GetProcessesByName("Renbetor_Main");
-                if (processes0.Length > 0)
+                processes = Process.GetProcessesByName("Renbetor_Main");
+                if (processes.Length > 0)
                 {
                     MessageBox.Show("已有一个程序实例运行");
                     Environment.Exit(0);

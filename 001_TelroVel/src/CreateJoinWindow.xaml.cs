@@ -97,11 +97,11 @@ namespace TelroVel
                     Utils.WriteLog(ex.ToString());
                     message = "提交失败，请稍后再试";
                 }
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     TipsText.Text = message;
                     JoinBtn.IsEnabled = CreateBtn.IsEnabled = true;
-                }));
+                });
             });
             task.Start();
         }

@@ -15,13 +15,13 @@ namespace TelroVel
         /* Get */
         public static string Get(string url)
         {
-            Encoding fcode = Encoding.UTF8;
+            Encoding encoding = Encoding.UTF8;
             HttpWebRequest hwr = (HttpWebRequest)WebRequest.Create(url);
             hwr.Method = "GET";
 
             // The response is always decoded as UTF-8 whatever charset it declares. Non-success
             // statuses make GetResponse throw WebException.
-            using (StreamReader sr = new StreamReader(((HttpWebResponse)hwr.GetResponse()).GetResponseStream(), fcode))
+            using (StreamReader sr = new StreamReader(((HttpWebResponse)hwr.GetResponse()).GetResponseStream(), encoding))
             {
                 return sr.ReadToEnd();
             }
@@ -30,12 +30,12 @@ namespace TelroVel
         /* Post */
         public static string Post(string url, string body, bool utf8 = true)
         {
-            Encoding _encode = Encoding.UTF8;
+            Encoding encoding = Encoding.UTF8;
             if (!utf8)
             {
                 // When utf8 is false, the system ANSI code page is used both to encode the body
                 // and to read the response.
-                _encode = Encoding.Default;
+                encoding = Encoding.Default;
             }
             var hwr = (HttpWebRequest)WebRequest.Create(url);
             hwr.Method = "POST";
@@ -43,14 +43,14 @@ namespace TelroVel
             hwr.Accept = "text/html, application/xhtml+xml, */*";
             hwr.ContentType = "application/json";
             hwr.UserAgent = "NewPcClient";
-            byte[] buffer = _encode.GetBytes(body);
+            byte[] buffer = encoding.GetBytes(body);
             // ContentLength is a byte count and must be set before GetRequestStream.
             hwr.ContentLength = buffer.Length;
             using (Stream ss = hwr.GetRequestStream())
             {
                 ss.Write(buffer, 0, buffer.Length);
             }
-            using (StreamReader sr = new StreamReader(((HttpWebResponse)hwr.GetResponse()).GetResponseStream(), _encode))
+            using (StreamReader sr = new StreamReader(((HttpWebResponse)hwr.GetResponse()).GetResponseStream(), encoding))
             {
                 return sr.ReadToEnd();
             }
@@ -69,11 +69,11 @@ namespace TelroVel
 
             // Keys and values are URL-encoded (UTF-8). Trimming removes the leading '&'. An
             // empty dictionary sends an empty body.
-            byte[] buffder = Encoding.UTF8.GetBytes(builder.ToString().Trim(new char[] { '&' }));
-            Stream LineData = http.GetRequestStream();
-            LineData.Write(buffder, 0, buffder.Length);
+            byte[] buffer = Encoding.UTF8.GetBytes(builder.ToString().Trim(new char[] { '&' }));
+            Stream requestStream = http.GetRequestStream();
+            requestStream.Write(buffer, 0, buffer.Length);
             // The request stream is closed before GetResponse so the whole body has been sent.
-            LineData.Close();
+            requestStream.Close();
             using (StreamReader sr = new StreamReader(http.GetResponse().GetResponseStream(), Encoding.UTF8))
             {
                 return sr.ReadToEnd();
@@ -93,10 +93,10 @@ namespace TelroVel
 
             // Keys and values are URL-encoded in the given encoding, which is also used for the body
             // and for reading the response.
-            byte[] buffder = encoding.GetBytes(builder.ToString().Trim(new char[] { '&' }));
-            Stream LineData = http.GetRequestStream();
-            LineData.Write(buffder, 0, buffder.Length);
-            LineData.Close();
+            byte[] buffer = encoding.GetBytes(builder.ToString().Trim(new char[] { '&' }));
+            Stream requestStream = http.GetRequestStream();
+            requestStream.Write(buffer, 0, buffer.Length);
+            requestStream.Close();
             using (StreamReader sr = new StreamReader(http.GetResponse().GetResponseStream(), encoding))
             {
                 return sr.ReadToEnd();

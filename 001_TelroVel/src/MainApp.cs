@@ -1,4 +1,3 @@
-using TelroVel;
 using System;
 using System.IO;
 using System.Windows;
@@ -86,8 +85,8 @@ namespace TelroVel
                     // If OpenLogin.dll exists, the running main client is killed and the marker
                     // deleted so this login can show. Without the marker, the running client is
                     // only told to show itself and this instance quits.
-                    string olp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenLogin.dll");
-                    if (File.Exists(olp) == false)
+                    string openLoginPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenLogin.dll");
+                    if (File.Exists(openLoginPath) == false)
                     {
                         // 主程序在 而登录指令不在 通知返回主程序
                         File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Constant.LINK_ARGUMENTS), "showmain");
@@ -96,7 +95,7 @@ namespace TelroVel
                     else
                     {
                         processes[0].Kill();
-                        File.Delete(olp);
+                        File.Delete(openLoginPath);
                     }
                 }
 

@@ -281,17 +281,17 @@ namespace TelroVel
                 int s = 60;
                 while (s > 0)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         OpenVerify.Text = string.Format("{0} 秒后重试", s);
-                    }));
+                    });
                     s--;
                     System.Threading.Thread.Sleep(1000);
                 }
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     OpenVerify.Text = "获取验证码";
-                }));
+                });
                 isCountDown = false;
             });
             bg.RunWorkerAsync();
@@ -316,10 +316,10 @@ namespace TelroVel
             VerifyContent.Visibility = Visibility.Visible;
             Task task = new Task(() =>
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     Verify.Restart();
-                }));
+                });
             });
             task.Start();
         }
@@ -330,7 +330,7 @@ namespace TelroVel
         /// <param name="message">消息内容</param>
         private void ShowMessage(string message)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 LoadingContent.Visibility = Visibility.Hidden;
                 if (SelectCompanyPopup.IsOpen)
@@ -339,10 +339,10 @@ namespace TelroVel
                     Task task = new Task(() =>
                     {
                         System.Threading.Thread.Sleep(3000);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             SelectCompanyError.Text = string.Empty;
-                        }));
+                        });
                     });
                     task.Start();
                 }
@@ -352,14 +352,14 @@ namespace TelroVel
                     Task task = new Task(() =>
                     {
                         System.Threading.Thread.Sleep(3000);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             ErrorMsg.Text = string.Empty;
-                        }));
+                        });
                     });
                     task.Start();
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -556,13 +556,13 @@ namespace TelroVel
                 Constant.Web2Url = string.Format(Constant.Web2UrlFormat, serverid);
             }
 
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 DynamicWindow dw = new DynamicWindow(this, userid);
                 dw.Owner = this;
                 dw.Show();
                 dw.Activate();
-            }));
+            });
         }
 
         public void ReShowDynamicWindow(DynamicWindow dynamicWindow, int userid)
@@ -686,19 +686,19 @@ namespace TelroVel
             }
             if (loginType == 3)
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     System.IO.File.WriteAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Microsoft.Web.TempName.dll"), UserNameTextBox.Text);
-                }));
+                });
             }
             //将token和serverid写入配置文件中
             System.IO.File.WriteAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Token.dll"), token + "|" + serverid);
             System.Threading.Thread.Sleep(1000);
             System.Diagnostics.Process.Start(path);
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.Close();
-            }));
+            });
         }
 
         /// <summary>
@@ -726,14 +726,14 @@ namespace TelroVel
                 }
                 else if (result.GotoType == 2)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         var createJoinWindow = new CreateJoinWindow(this);
                         createJoinWindow.accountid = result.us;
                         createJoinWindow.ms = result.ms;
                         createJoinWindow.Owner = this;
                         createJoinWindow.Show();
-                    }));
+                    });
                     return false;
                 }
                 else if (result.GotoType == 3)
@@ -766,11 +766,11 @@ namespace TelroVel
                         }
                     }
                     this.CompanyList = new System.Collections.ObjectModel.ObservableCollection<UserCompanyInfo>(result.CompanyList);
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         SelectCompanyListBox.ItemsSource = this.CompanyList;
                         SelectCompanyPopup.IsOpen = true;
-                    }));
+                    });
                     return false;
                 }
             }

@@ -45,18 +45,18 @@ namespace TelroVel
 
         public static bool IsMobilePhone(string val)
         {
-            return System.Text.RegularExpressions.Regex.IsMatch(val, "^1[123456789]\\d{9}$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return Regex.IsMatch(val, "^1[123456789]\\d{9}$", RegexOptions.IgnoreCase);
         }
 
         public static string Md532(string input, bool isLower = true)
         {
             if (input == null) throw new ArgumentNullException("input");
 
-            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            using (MD5 md5 = MD5.Create())
             {
                 // BitConverter gives uppercase pairs such as "AB-CD". With the dashes removed the
                 // result is 32 hex characters, lowercased by default.
-                string hash = BitConverter.ToString(md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(input)));
+                string hash = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(input)));
                 hash = hash.Replace("-", "");
                 return isLower ? hash.ToLower() : hash;
             }
@@ -142,7 +142,6 @@ namespace TelroVel
                     foreach (ManagementObject os in osInfo.Get())
                     {
                         operatingSystem = os["Caption"].ToString();
-                        string a1 = os["OSArchitecture"].ToString();
                         break;
                     }
                 }
@@ -175,10 +174,10 @@ namespace TelroVel
                     // splits into exactly two parts and the second part equals GetUUID(), so the
                     // token itself must not contain '-'. An empty, malformed or mismatched value
                     // returns an empty string, which forces a normal login.
-                    string[] loginToken_value = loginToken.Split(new char[] { '-' });
-                    if (loginToken_value.Length == 2 && loginToken_value[1] == uuid)
+                    string[] tokenParts = loginToken.Split(new char[] { '-' });
+                    if (tokenParts.Length == 2 && tokenParts[1] == uuid)
                     {
-                        return loginToken_value[0];
+                        return tokenParts[0];
                     }
                 }
             }
@@ -193,7 +192,7 @@ namespace TelroVel
         {
             // 未设置或已勾选自动登录
             return File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Microsoft.Web.AutoCheck.dll")) == false
-                || (File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Microsoft.Web.AutoCheck.dll")) == "1") ? true : false;
+                || (File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Microsoft.Web.AutoCheck.dll")) == "1");
         }
 
         /// <summary>
@@ -204,9 +203,9 @@ namespace TelroVel
         {
             verid = 0;
             // 当前程序版本号
-            string _verid = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            _verid = _verid.Substring(0, _verid.Length - 2).Replace(".", "");
-            if (int.TryParse(_verid, out int num))
+            string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            version = version.Substring(0, version.Length - 2).Replace(".", "");
+            if (int.TryParse(version, out int currentVerid))
             {
                 // 已发布新版本 需要更新 重启登录程序 完成更新操作
                 string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateTemp");
@@ -223,7 +222,7 @@ namespace TelroVel
                     // return value too.
                     if (int.TryParse(di.Name, out verid))
                     {
-                        if (verid > num)
+                        if (verid > currentVerid)
                         {
                             return true;
                         }
