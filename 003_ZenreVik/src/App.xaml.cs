@@ -1,4 +1,3 @@
-using ZenreVik.Properties;
 using System.Windows;
 
 namespace ZenreVik

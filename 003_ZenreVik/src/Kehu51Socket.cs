@@ -47,25 +47,25 @@ namespace ZenreVik
         }
         private void InitGateWay()
         {
-            bool flag = true;
-            Process[] pro = Process.GetProcesses();
-            foreach (Process t in pro)
+            bool startGateWay = true;
+            Process[] processes = Process.GetProcesses();
+            foreach (Process process in processes)
             {
-                if (t.ProcessName.ToLower() == "renbetor_gateway".ToLower())
+                if (process.ProcessName.ToLower() == "renbetor_gateway")
                 {
-                    flag = false;
+                    startGateWay = false;
                     break;
                 }
             }
-            if (flag)
+            if (startGateWay)
             {
-                ProcessStartInfo Info = new ProcessStartInfo
+                ProcessStartInfo startInfo = new ProcessStartInfo
                 {
                     FileName = Constant.PrePath + "\\gateway\\renbetor_gateway.exe",
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true
                 };
-                using (Process.Start(Info)) { }
+                using (Process.Start(startInfo)) { }
             }
            
         }
@@ -217,16 +217,16 @@ namespace ZenreVik
             string result = "127.0.0.1";
             try
             {
-                string HostName = Dns.GetHostName(); //得到主机名
-                IPHostEntry IpEntry = Dns.GetHostEntry(HostName);
-                for (int i = 0; i < IpEntry.AddressList.Length; i++)
+                string hostName = Dns.GetHostName(); //得到主机名
+                IPHostEntry ipEntry = Dns.GetHostEntry(hostName);
+                for (int i = 0; i < ipEntry.AddressList.Length; i++)
                 {
                     //从IP地址列表中筛选出IPv4类型的IP地址
                     //AddressFamily.InterNetwork表示此IP为IPv4,
                     //AddressFamily.InterNetworkV6表示此地址为IPv6类型
-                    if (IpEntry.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
+                    if (ipEntry.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
                     {
-                        result = IpEntry.AddressList[i].ToString();
+                        result = ipEntry.AddressList[i].ToString();
                         break;
                     }
                 }
@@ -235,7 +235,7 @@ namespace ZenreVik
             {
             }
             if (string.IsNullOrEmpty(port))
-                return result ?? "";
+                return result;
             else
                 return result + ":" + port;
         }

@@ -74,11 +74,11 @@ namespace ZenreVik
         {
             try
             {
-                var exp = path + "\\UpdateTemp\\" + version + "\\ex";
-                if (Directory.Exists(exp))
+                var expath = path + "\\UpdateTemp\\" + version + "\\ex";
+                if (Directory.Exists(expath))
                 {
                     int count = 0;
-                    CopyDirectory(exp, path, ref count);
+                    CopyDirectory(expath, path, ref count);
                 }
                 //复制失败时保留更新，下次启动再装
                 DeleteFolder(path + "\\UpdateTemp\\" + version + "\\");
@@ -100,8 +100,8 @@ namespace ZenreVik
             string[] files = Directory.GetFiles(sourceDirPath);
             foreach (string file in files)
             {
-                string pFilePath = saveDirPath + "\\" + Path.GetFileName(file);
-                System.IO.File.Copy(file, pFilePath, true);
+                string targetFilePath = saveDirPath + "\\" + Path.GetFileName(file);
+                File.Copy(file, targetFilePath, true);
             }
             string[] dirs = Directory.GetDirectories(sourceDirPath);
             foreach (string dir in dirs)
@@ -115,7 +115,7 @@ namespace ZenreVik
             {
                 foreach (string d in Directory.GetFiles(path))
                 {
-                    System.IO.File.Delete(d);
+                    File.Delete(d);
                 }
                 foreach (string d in Directory.GetDirectories(path))
                 {

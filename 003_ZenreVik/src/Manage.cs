@@ -6,10 +6,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Controls;
 
 namespace ZenreVik
 {
@@ -30,19 +28,19 @@ namespace ZenreVik
            UpdateInfo info = JsonConvert.DeserializeObject<UpdateInfo>(msg);
             lock (updateList)
             {
-                var t = updateList.FirstOrDefault(x => x.AppName == info.AppName);
-                if (t == null)
+                var existing = updateList.FirstOrDefault(x => x.AppName == info.AppName);
+                if (existing == null)
                 {
                     updateList.Add(info);
                 }
                 else
                 {
-                    t.Version = info.Version;
-                    t.Test = info.Test;
-                    t.MainPath= info.MainPath;
-                    t.MessageID = info.MessageID;
-                    t.KillProcess = info.KillProcess;
-                    t.IsLocal = info.IsLocal;
+                    existing.Version = info.Version;
+                    existing.Test = info.Test;
+                    existing.MainPath= info.MainPath;
+                    existing.MessageID = info.MessageID;
+                    existing.KillProcess = info.KillProcess;
+                    existing.IsLocal = info.IsLocal;
                 }
             }
             var resp = Utils.Get(string.Format("{0}/Api/Update/CheckUpdate.aspx?appname={1}&version={2}&test={3}", info.IsLocal==1? Constant.CenterApiLocal:Constant.CenterApi, info.AppName, info.Version, info.Test));
@@ -110,13 +108,13 @@ namespace ZenreVik
 
         public void Update(CheckUpdateResponse resp,UpdateInfo info)
         {
-            var p = Path.Combine(Constant.MainPath, "UpdateTemp", resp.AppName, resp.Version.ToString(), "ex");
-            if (Directory.Exists(p))
+            var expath = Path.Combine(Constant.MainPath, "UpdateTemp", resp.AppName, resp.Version.ToString(), "ex");
+            if (Directory.Exists(expath))
             {
-                foreach (string s in info.KillProcess)
+                foreach (string processName in info.KillProcess)
                 {
-                    Process[] process = System.Diagnostics.Process.GetProcessesByName(s);
-                    foreach (Process running in process)
+                    Process[] processes = Process.GetProcessesByName(processName);
+                    foreach (Process running in processes)
                     {
                         running.CloseMainWindow();
                         running.Kill();
@@ -128,11 +126,11 @@ namespace ZenreVik
                 Exception copyError = null;
                 try
                 {
-                    Utils.CopyDirectory(p, info.MainPath??"", ref count, ref hasupdate);
+                    Utils.CopyDirectory(expath, info.MainPath??"", ref count, ref hasupdate);
                 }
                 catch(Exception ex)
                 {
-                    System.IO.File.AppendAllText("log.txt",ex.ToString());
+                    File.AppendAllText("log.txt",ex.ToString());
                     copyError = ex;
                 }
                 if (!hasupdate)
@@ -143,23 +141,23 @@ namespace ZenreVik
                     }
                     else
                     {
-                        ProcessStartInfo myInfo = new ProcessStartInfo
+                        ProcessStartInfo startInfo = new ProcessStartInfo
                         {
                             FileName = info.MainPath + "\\" + resp.AppName + ".exe",
                             WindowStyle = ProcessWindowStyle.Hidden,
                             CreateNoWindow = true
                         };
-                        Process.Start(myInfo);
+                        Process.Start(startInfo);
                     }
                     Utils.DeleteFolder(Path.Combine(Constant.MainPath, "UpdateTemp", resp.AppName, resp.Version.ToString()));
                 }
                 else
                 {
-                    File.WriteAllLines(Path.Combine(Constant.MainPath, "update.ini"), new string[] {Path.Combine(p,"ZenreVik"), Path.Combine(info.MainPath, "ZenreVik"), info.MainPath + "\\" + resp.AppName + ".exe", resp.AppName == "BrariTia"|| resp.AppName == "Renbetor_Server" ?"show":"hidden" });
+                    File.WriteAllLines(Path.Combine(Constant.MainPath, "update.ini"), new string[] {Path.Combine(expath,"ZenreVik"), Path.Combine(info.MainPath, "ZenreVik"), info.MainPath + "\\" + resp.AppName + ".exe", resp.AppName == "BrariTia"|| resp.AppName == "Renbetor_Server" ?"show":"hidden" });
                     Process.Start(Path.Combine(Constant.MainPath, "ZenreVik_Update.exe"));
-                    window.Dispatcher.Invoke(new Action(() => {
+                    window.Dispatcher.Invoke(() => {
                         window.Close();
-                    }));
+                    });
                 }
                 // 复制失败：程序照样重新启动，DownLoad 报下载失败，版本不变，下次检查重新下载
                 if (copyError != null)
@@ -200,7 +198,7 @@ namespace ZenreVik
                         }
                         catch (Exception ex)
                         {
-                            System.IO.File.AppendAllText("log.txt", ex.ToString());
+                            File.AppendAllText("log.txt", ex.ToString());
                         }
                     }
                 }

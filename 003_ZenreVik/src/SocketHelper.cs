@@ -31,9 +31,8 @@ namespace ZenreVik
                 };
                 manage.kehu51Socket.OnReceiveMsg += (msgObj) =>
                 {
-                    int d = 0;
-                    int.TryParse(msgObj.msgtype, out d);
-                    switch (d)
+                    int.TryParse(msgObj.msgtype, out int msgType);
+                    switch (msgType)
                     {
                         case (int)ZenreVik.Enum.UpdateMessageType.CheckUpdate:
                             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -9,11 +10,10 @@ namespace ZenreVik
     {
         public static string Get(string url)
         {
-            Encoding encode = Encoding.UTF8;
-            System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
-            System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
-            using (StreamReader sr = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
                 return sr.ReadToEnd();
             }
@@ -23,12 +23,12 @@ namespace ZenreVik
             string md5 = string.Empty;
             if (File.Exists(file))
             {
-                using (var fs = System.IO.File.OpenRead(file))
+                using (var fs = File.OpenRead(file))
                 {
                     using (var md5Inst = MD5.Create())
                     {
                         byte[] hash = md5Inst.ComputeHash(fs);
-                        md5 = BitConverter.ToString(hash); //从命名空间 System 导入
+                        md5 = BitConverter.ToString(hash);
                     }
                 }
             }
@@ -46,8 +46,8 @@ namespace ZenreVik
             string[] files = Directory.GetFiles(sourceDirPath);
             foreach (string file in files)
             {
-                string pFilePath = saveDirPath + "\\" + Path.GetFileName(file);
-                System.IO.File.Copy(file, pFilePath, true);
+                string targetFilePath = saveDirPath + "\\" + Path.GetFileName(file);
+                File.Copy(file, targetFilePath, true);
             }
             string[] dirs = Directory.GetDirectories(sourceDirPath);
             foreach (string dir in dirs)
@@ -66,7 +66,7 @@ namespace ZenreVik
             if (!Directory.Exists(path)) return;
             foreach (string d in Directory.GetFiles(path))
             {
-                System.IO.File.Delete(d);
+                File.Delete(d);
             }
             foreach (string d in Directory.GetDirectories(path))
             {
