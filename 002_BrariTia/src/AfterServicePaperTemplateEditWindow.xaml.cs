@@ -1889,24 +1889,24 @@ namespace BrariTia
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.Arguments = "\"" + tempFilePath + "\" /n";
                 info.FileName = openParam.wpsPath;
-                RegistryKey? reg = null;
-                RegistryKey? reg2 = null;
+                RegistryKey? docKey = null;
+                RegistryKey? docxKey = null;
                 if (ext == ".doc" || ext == ".docx")
                 {
-                    reg = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"WPS.Doc.6\shell\open\command", true);
-                    reg2 = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"WPS.Docx.6\shell\open\command", true);
+                    docKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"WPS.Doc.6\shell\open\command", true);
+                    docxKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"WPS.Docx.6\shell\open\command", true);
                 }
-                if (reg != null)
+                if (docKey != null)
                 {
-                    var s = reg.GetValue("")?.ToString() ?? string.Empty;
+                    var s = docKey.GetValue("")?.ToString() ?? string.Empty;
                     if (!string.IsNullOrEmpty(s) && s.IndexOf(" \"/n\"") == -1)
-                        reg.SetValue("", s + " \"/n\"");
+                        docKey.SetValue("", s + " \"/n\"");
                 }
-                if (reg2 != null)
+                if (docxKey != null)
                 {
-                    var s = reg2.GetValue("")?.ToString() ?? string.Empty;
+                    var s = docxKey.GetValue("")?.ToString() ?? string.Empty;
                     if (!string.IsNullOrEmpty(s) && s.IndexOf(" \"/n\"") == -1)
-                        reg2.SetValue("", s + " \"/n\"");
+                        docxKey.SetValue("", s + " \"/n\"");
                 }
                 editProcess!.StartInfo = info;
                 OpenProcess();

@@ -328,7 +328,7 @@ namespace BrariTia.Helper
 
                     AdbMsgEntity retObj = entity;
                     retObj.TelphoneDialingMode = ((int)CallOutMode.BluetoothCall).ToString();
-                    var jsMsg = JsonConvert.SerializeObject(new bj<int, AdbMsgEntity, string>(1, retObj));
+                    var jsMsg = JsonConvert.SerializeObject(new PageResult<int, AdbMsgEntity, string>(1, retObj));
 
                     callStartTime = null;
 

@@ -207,7 +207,7 @@ namespace BrariTia.Helper
 
             // Status 1 with the entity as Data is the envelope notification.receiveMsg expects.
             // The Type field (4 connect, 6 end) selects the handling.
-            var result = JsonConvert.SerializeObject(new bj<int, AdbMsgEntity, string>() {
+            var result = JsonConvert.SerializeObject(new PageResult<int, AdbMsgEntity, string>() {
                 Status = 1,
                 Data = entity
             });
@@ -225,7 +225,7 @@ namespace BrariTia.Helper
         {
             // Unlike WindowReceiveMsg, this goes to the main window.
             var pushServerInfo = JsonConvert.DeserializeObject<PushserverInfo>(msg);
-            var pushserverMsg = new bj<int, PushserverInfo, string>
+            var pushserverMsg = new PageResult<int, PushserverInfo, string>
             {
                 Status = 1,
                 Data = pushServerInfo

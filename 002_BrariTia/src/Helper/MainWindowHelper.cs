@@ -149,7 +149,7 @@ namespace BrariTia.Helper
         private string FileToBase64String(string filePath)
         {
             FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            string strbaser64 = "";
+            string base64 = "";
             try
             {
                 fileStream.Seek(0, SeekOrigin.Begin);
@@ -157,13 +157,13 @@ namespace BrariTia.Helper
                 //调用read读取方法
                 int n = Convert.ToInt32(fileStream.Length);
                 fileStream.Read(bt, 0, n);
-                strbaser64 = Convert.ToBase64String(bt);
-                return strbaser64;
+                base64 = Convert.ToBase64String(bt);
+                return base64;
 
             }
             catch (Exception)
             {
-                return strbaser64;
+                return base64;
             }
             finally
             {

@@ -177,15 +177,15 @@ namespace BrariTia.Helper
                     case GateWayMsgTypeEnum.SIP_CallOut:
                         // The helper gets the SIP registration set by InitRegisterInfo, the ids
                         // from the caller's message, and that message's original JSON unchanged.
-                        MsgInfo_2 msgInfo_2 = JsonConvert.DeserializeObject<MsgInfo_2>(msg);
+                        CallOutMsgInfo callOutMsg = JsonConvert.DeserializeObject<CallOutMsgInfo>(msg);
                         var _msg = JsonConvert.SerializeObject(new
                         {
                             serverip = sip_ip,//sip配置信息
                             ext = sip_username,//sip配置信息
                             pwd = sip_pwd,//sip配置信息
-                            pid = msgInfo_2.pid,//管家pid
-                            followid = msgInfo_2.followid,
-                            tel = msgInfo_2.tel,
+                            pid = callOutMsg.pid,//管家pid
+                            followid = callOutMsg.followid,
+                            tel = callOutMsg.tel,
                             calloutmsgjson = msg
                         });
                         _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), _msg, Kehu51SocketDevice.Sip, 0);

@@ -169,15 +169,15 @@ namespace BrariTia.Helper
                 switch (gateWayMsgTypeEnum)
                 {
                     case GateWayMsgTypeEnum.WorkPhone_CallOut:// --- 发起呼叫 --- 特殊处理
-                        MsgInfo_2 workPhone_CallOut_Info = Newtonsoft.Json.JsonConvert.DeserializeObject<MsgInfo_2>(msg);
+                        CallOutMsgInfo callOutMsg = Newtonsoft.Json.JsonConvert.DeserializeObject<CallOutMsgInfo>(msg);
                         // The type goes out as its numeric enum value in text. pid, followid and
                         // tel are lifted from the payload and sent alongside the full original
                         // msg.
                         _windowObj.kehu51Socket.SendMsg(string.Format("{0}", Convert.ToInt32(gateWayMsgTypeEnum)), Newtonsoft.Json.JsonConvert.SerializeObject(new
                         {
-                            pid = workPhone_CallOut_Info.pid,
-                            followid = workPhone_CallOut_Info.followid,
-                            tel = workPhone_CallOut_Info.tel,
+                            pid = callOutMsg.pid,
+                            followid = callOutMsg.followid,
+                            tel = callOutMsg.tel,
                             msg = msg
                         }), Kehu51SocketDevice.WorkPhone, 0);
                         break;
@@ -227,8 +227,8 @@ namespace BrariTia.Helper
                     {
                         // calloutmsg holds a JSON string inside the JSON reply, so it is parsed a
                         // second time into BTMsgCallerDTO.
-                        WorkPhone_CallOut_Info workPhone_CallOut_Info = Newtonsoft.Json.JsonConvert.DeserializeObject<WorkPhone_CallOut_Info>(msg);
-                        CallData2WindowHelper.getInstance(_windowObj).CallOutSuccess(Newtonsoft.Json.JsonConvert.DeserializeObject<BTMsgCallerDTO>(workPhone_CallOut_Info.calloutmsg), ClientEnum.CallOutMode.WorkPhoneCall_PC);
+                        WorkPhone_CallOut_Info callOutMsg = Newtonsoft.Json.JsonConvert.DeserializeObject<WorkPhone_CallOut_Info>(msg);
+                        CallData2WindowHelper.getInstance(_windowObj).CallOutSuccess(Newtonsoft.Json.JsonConvert.DeserializeObject<BTMsgCallerDTO>(callOutMsg.calloutmsg), ClientEnum.CallOutMode.WorkPhoneCall_PC);
                     }
                     break;
                 case GateWayMsgTypeEnum.WorkPhone_CallConn://  --- 客户接听 --- 返回客户接听成功处理

@@ -22,7 +22,7 @@ namespace BrariTia.Manage
         {
             var table = dv.Table;
 
-            var listInfo2 = table.ToList<ListMultiInfo>();
+            var listInfos = table.ToList<ListMultiInfo>();
 
             string text = string.Empty;
 
@@ -33,7 +33,7 @@ namespace BrariTia.Manage
                 name = string.Join("-", MultilevelFileManage.FormatName(name)).Trim('-');
             }
 
-            List<ListMultiInfo> list = listInfo2.Where(x => MultilevelFileManage.GetTxtTextPath(x.Text, fieldName) == name).ToList();
+            List<ListMultiInfo> list = listInfos.Where(x => MultilevelFileManage.GetTxtTextPath(x.Text, fieldName) == name).ToList();
             if (list.Count == 1)
             {
                 return list[0].ID;
@@ -44,7 +44,7 @@ namespace BrariTia.Manage
                 return string.Empty;
             }
 
-            list = listInfo2.Where(x => MultilevelFileManage.GetTxtTextPath(x.TextPath, fieldName) == name).ToList();
+            list = listInfos.Where(x => MultilevelFileManage.GetTxtTextPath(x.TextPath, fieldName) == name).ToList();
             if (list.Count == 1)
             {
                 return list[0].ID;
@@ -57,7 +57,7 @@ namespace BrariTia.Manage
 
             // Substring pass: a short name can hit many paths, which is why ambiguity is reported
             // instead of picking one.
-            list = listInfo2.Where(x => MultilevelFileManage.GetTxtTextPath(x.TextPath, fieldName).IndexOf(name) > -1).ToList();
+            list = listInfos.Where(x => MultilevelFileManage.GetTxtTextPath(x.TextPath, fieldName).IndexOf(name) > -1).ToList();
             if (list.Count == 1)
             {
                 return list[0].ID;
@@ -121,48 +121,48 @@ namespace BrariTia.Manage
         /// </summary>
         public static string[] FormatName(string name)
         {
-            string val = string.Empty;
-            string val2 = string.Empty;
-            string val3 = string.Empty;
+            string province = string.Empty;
+            string city = string.Empty;
+            string county = string.Empty;
 
             if (name.IndexOf("-") > -1)
             {
                 string[] array = name.Split(new char[] { '-' });
-                if (array.Length != 0) val = array[0].TrimEnd('市').TrimEnd('省');
-                if (array.Length > 1) val2 = ConType.TrimEnd(array[1].TrimEnd('市'), "自治州");
-                if (array.Length > 2) val3 = ConType.TrimEnd(array[2], "自治县").TrimEnd('县').TrimEnd('市').TrimEnd('区');
+                if (array.Length != 0) province = array[0].TrimEnd('市').TrimEnd('省');
+                if (array.Length > 1) city = ConType.TrimEnd(array[1].TrimEnd('市'), "自治州");
+                if (array.Length > 2) county = ConType.TrimEnd(array[2], "自治县").TrimEnd('县').TrimEnd('市').TrimEnd('区');
 
                 // For these four municipalities the second segment is really the district, so it
                 // moves to the county slot and the city repeats the province.
-                if ((val == "上海" || val == "北京" || val == "重庆" || val == "天津") && val2 != val)
+                if ((province == "上海" || province == "北京" || province == "重庆" || province == "天津") && city != province)
                 {
-                    val3 = ConType.TrimEnd(val2, "自治县").TrimEnd('县').TrimEnd('市').TrimEnd('区');
-                    val2 = val;
+                    county = ConType.TrimEnd(city, "自治县").TrimEnd('县').TrimEnd('市').TrimEnd('区');
+                    city = province;
                 }
             }
             else
             {
                 // Without '-', the text is split on 省 and then on 市 or 自治州 to find the levels.
                 string[] array = name.Split(new char[] { '省' });
-                if (array.Length > 1) val = array[0];
+                if (array.Length > 1) province = array[0];
 
                 array = array[array.Length - 1].Split(new string[] { "市", "自治州" }, StringSplitOptions.None);
-                val2 = array[0];
+                city = array[0];
                 if (array.Length > 1)
                 {
                     // 辉县 is kept whole because stripping 县 would leave a single character.
                     if (array[1] == "辉县")
                     {
-                        val3 = array[1];
+                        county = array[1];
                     }
                     else
                     {
-                        val3 = ConType.TrimEnd(array[1], "自治县").TrimEnd('县').TrimEnd('市').TrimEnd('区');
+                        county = ConType.TrimEnd(array[1], "自治县").TrimEnd('县').TrimEnd('市').TrimEnd('区');
                     }
                 }
             }
 
-            return new string[] { val, val2, val3 };
+            return new string[] { province, city, county };
         }
 
         /// <summary>

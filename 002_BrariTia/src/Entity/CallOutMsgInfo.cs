@@ -3,7 +3,7 @@ namespace BrariTia.Entity
     /// <summary>
     /// Describes a call event with the dialled number and its follow-up record.
     /// </summary>
-    public class MsgInfo_2
+    public class CallOutMsgInfo
     {
         public int pid { get; set; }
 
