@@ -232,6 +232,23 @@ namespace BrariTia
         private Process? editProcess { get; set; } = null;
         #endregion
         #region 保存编辑文件
+        /// <summary>
+        /// 保存；成功时提示、刷新来源页面并关闭窗口，返回是否已保存
+        /// </summary>
+        private async Task<bool> SaveEditAndClose()
+        {
+            var indexID = await SaveEdit();
+            if (indexID == null || indexID.ToString() == "")
+                return false;
+            this.Dispatcher.Invoke(() =>
+            {
+                callbackManager.ShowSuccessInfo("", 3000);
+                RefreshParent();
+                Close();
+            });
+            return true;
+        }
+
         private async Task<object?> SaveEdit()
         {
             object? res = null;
@@ -1004,17 +1021,7 @@ namespace BrariTia
                 editProcess.WaitForExit();
                 await Task.Delay(200);
                 editWindowHwnd = IntPtr.Zero;
-                var indexID = await SaveEdit();
-                if (indexID != null && indexID.ToString() != "")
-                {
-                    this.Dispatcher.Invoke(() =>
-                    {
-                        callbackManager.ShowSuccessInfo("", 3000);
-                        RefreshParent();
-                        Close();
-                    });
-                }
-                else
+                if (!await SaveEditAndClose())
                 {
                     OpenProcess();
                     HideLoading();
@@ -1028,17 +1035,7 @@ namespace BrariTia
                 wordDoc.Save();
                 wordDoc.Close();
                 wordDoc = null;
-                var indexID = await SaveEdit();
-                if (indexID != null && indexID.ToString() != "")
-                {
-                    this.Dispatcher.Invoke(() =>
-                    {
-                        callbackManager.ShowSuccessInfo("", 3000);
-                        RefreshParent();
-                        Close();
-                    });
-                }
-                else
+                if (!await SaveEditAndClose())
                 {
                     wordDoc = wordApp.Documents.Open(tempFilePath!);
                     wordDoc.ActiveWindow.ActivePane.View.Zoom.Percentage = 100;
@@ -1050,17 +1047,7 @@ namespace BrariTia
             else
             {
                 ShowLoading();
-                var indexID = await SaveEdit();
-                if (indexID != null && indexID.ToString() != "")
-                {
-                    this.Dispatcher.Invoke(() =>
-                    {
-                        callbackManager.ShowSuccessInfo("", 3000);
-                        RefreshParent();
-                        Close();
-                    });
-                }
-                else
+                if (!await SaveEditAndClose())
                 {
                     HideLoading();
                     isLock = false;
